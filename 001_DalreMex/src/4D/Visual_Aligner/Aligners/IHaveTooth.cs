@@ -1,0 +1,11 @@
+using DalreMex.Modeling;
+
+namespace DalreMex.Aligners
+{
+    public interface IHaveTooth
+    {
+        ToothGalronexVisual3D MyTooth { get; set; }
+
+        TheModel.Arches Arch { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace DalreMex.Aligners
+{
+    public interface IHoverAction
+    {
+        void ChangeHover(bool hover);
+    }
+}

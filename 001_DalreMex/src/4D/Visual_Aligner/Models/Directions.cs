@@ -1,0 +1,15 @@
+namespace DalreMex
+{
+    public enum Direction
+    {
+        Up,
+        Down,
+        Left,
+        Right,
+        UpRight,
+        UpLeft,
+        DownRight,
+        DownLeft,
+        Unasigned,
+    }
+}

@@ -1,0 +1,10 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace DalreMex {
+    public class DynamicObject<T> {
+        public string tablename { get; set; }
+        public string uniqueid { get; set; }
+        public T data { get; set; }
+    }
+}

@@ -1,0 +1,26 @@
+namespace DalreMex
+{
+    using System.Collections.Generic;
+
+    using HelixToolkit.Wpf;
+
+    using System.Windows;
+    using System.Windows.Media.Media3D;
+
+    public class ToothAxisData
+    {
+        public string Arch { get; set; }
+        public string ToothId { get; set; }
+        public int TotalPoints { get; set; }
+        public int DistinctPoints { get; set; }
+        public Matrix3D Transformation { get; set; }
+        public bool LeftQuadrant { get; set; }
+        public int ToothIdIndex { get; set; }
+        public BracketData Bracket { get; set; }
+        public Point3D ToothCenter { get; set; }
+        public IDictionary<string, Setup> SetupList { get; set; }
+
+        public bool Extracted { get; set; }
+
+    }
+}

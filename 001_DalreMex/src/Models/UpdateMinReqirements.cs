@@ -1,0 +1,8 @@
+namespace DalreMex.Models
+{
+    public class UpdateMinRequirements
+    {
+        public double CurrentVersion { get; set; }
+        public double MinVersion { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace DalreMex
+{
+    public class NoteEventArgs:EventArgs
+    {
+        public string Note { get; set; }
+    }
+}

@@ -1,0 +1,21 @@
+using System.Runtime.Serialization;
+using System.Collections.Generic;
+
+namespace DalreMex.Modeling
+{
+    [DataContract]
+    public class WireData
+    {
+        [DataMember]
+        public ArchWireData UpperWire { get; set; }
+
+        [DataMember]
+        public string Name { get; set; }
+
+        [DataMember]
+        public ArchWireData WireDataValues { get; set; }
+
+        [DataMember]
+        public IDictionary<string, ArchWireData> SetupList { get; set; }
+    }
+}
