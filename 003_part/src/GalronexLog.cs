@@ -147,6 +147,9 @@ namespace TorviLio
         WARNING = 4,
         ERROR = 3,
         FATAL = 2,
-        DEBUG = 1
+        DEBUG = 1,
+        Info = INFO,
+        Warn = WARNING,
+        Verbose = DEBUG
     }
 }
