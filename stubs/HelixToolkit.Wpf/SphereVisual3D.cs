@@ -1,0 +1,34 @@
+// Stand-in for HelixToolkit.Wpf's SphereVisual3D (not served by any registry here).
+using System.Windows;
+using System.Windows.Media.Media3D;
+
+namespace HelixToolkit.Wpf
+{
+    public class SphereVisual3D : MeshElement3D
+    {
+        public static readonly DependencyProperty CenterProperty = DependencyProperty.Register(
+            "Center", typeof(Point3D), typeof(SphereVisual3D), new PropertyMetadata(new Point3D(), GeometryChanged));
+
+        public static readonly DependencyProperty RadiusProperty = DependencyProperty.Register(
+            "Radius", typeof(double), typeof(SphereVisual3D), new PropertyMetadata(1.0, GeometryChanged));
+
+        public Point3D Center
+        {
+            get { return (Point3D)GetValue(CenterProperty); }
+            set { SetValue(CenterProperty, value); }
+        }
+
+        public double Radius
+        {
+            get { return (double)GetValue(RadiusProperty); }
+            set { SetValue(RadiusProperty, value); }
+        }
+
+        protected override MeshGeometry3D Tessellate()
+        {
+            var builder = new MeshBuilder();
+            builder.AddSphere(Center, Radius, 20, 10);
+            return builder.ToMesh();
+        }
+    }
+}

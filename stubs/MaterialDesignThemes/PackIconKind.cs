@@ -1,0 +1,8 @@
+// Stand-in for MaterialDesignThemes' PackIconKind: the icon named by the callers.
+namespace MaterialDesignThemes.Wpf
+{
+    public enum PackIconKind
+    {
+        InformationVariant
+    }
+}
