@@ -647,6 +647,23 @@ namespace DalreMex
 
         }
 
+        /// <summary>
+        /// The three views of the selected tooth: front (mesial-distal), side and occlusal.
+        /// </summary>
+        public HelixViewport3D ViewPort21 => MainWindow.FrontViewViewPort;
+
+        public HelixViewport3D ViewPort22 => MainWindow.SideViewViewPort;
+
+        public HelixViewport3D ViewPort23 => MainWindow.OclussalViewViewPort;
+
+        /// <summary>
+        /// Shows a progress message in the window's status bar; may be called off the UI thread.
+        /// </summary>
+        public void Report(string text)
+        {
+            Dispatcher.Invoke(() => MainWindow.StatusTb.Text = text);
+        }
+
         public IEnumerable<Visual3D> ScreenVisuals()
         {
             var list = new List<Visual3D>();
@@ -747,7 +764,7 @@ namespace DalreMex
             if (handler != null) handler(this, e);
         }
         public void OnVisualSelected(Visual3D selectedVisual, MouseEventArgs mouseButtonEventArgs
-            , Vector3D vector, Point3D? point, int? positionIndex, RayMeshGeometry3DHitTestResult hit)
+            , Vector3D vector, Point3D? point = null, int? positionIndex = null, RayMeshGeometry3DHitTestResult hit = null)
         {
             if (selectedVisual is IClickable)
             {

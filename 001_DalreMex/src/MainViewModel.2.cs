@@ -314,7 +314,7 @@ namespace DalreMex
 
                 var orderById = await ConfigurationService.LoadOrderCloudStorageAsync(mainWindow.DownLoadedOrder.OrderId);
 
-                if (orderById.Count == 0)
+                if (orderById.Length == 0)
                 {
                     var result = await AmazonS3File.DownloadFileAsync(mainWindow.CloudId, LoadCloudData,
                         (s) => { mainWindow.StatusTb.Text = s; });

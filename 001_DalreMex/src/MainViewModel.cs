@@ -8,11 +8,9 @@ using System.Text;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Media.Media3D;
-using DalreMex.AviewUserService;
 using DalreMex.Modeling;
 using DalreMex.Models;
 using DalreMex.Extensions;
-using DalreMex.RecordLoginService;
 using DigitalRune.Geometry.Meshes;
 using HelixToolkit.Wpf;
 using Microsoft.Win32;
@@ -62,6 +60,19 @@ namespace DalreMex
             }
         }
 
+        /// <summary>
+        /// Deletes the case's local files: the downloaded models and the crash file.
+        /// </summary>
+        public void DeleteAllTemp()
+        {
+            DeleteCrashFile();
+            string casePath = Path.Combine(Path.GetTempPath(), "AViewer", CaseID.ToString());
+            if (Directory.Exists(casePath))
+            {
+                Directory.Delete(casePath, true);
+            }
+        }
+
         async Task<bool> SaveRevisionsToCloud()
         {
             return true;
@@ -103,6 +114,19 @@ namespace DalreMex
 
             var hitVisuals = hitResults.OrderBy(p => p.Distance).Select(p => p.Visual as RootGalronexVisual3D);
             return hitVisuals.FirstOrDefault();
+        }
+
+        /// <summary>
+        /// The area the visuals cover in the view plane (X, Y) under the given transform; empty when there is none.
+        /// </summary>
+        public Rect FindViewPortBounds(IEnumerable<Visual3D> visuals, Transform3D transform)
+        {
+            var bounds = Rect3D.Empty;
+            foreach (var visual in visuals.Where(p => p != null))
+            {
+                bounds.Union(Visual3DHelper.FindBounds(visual, transform));
+            }
+            return bounds.IsEmpty ? Rect.Empty : new Rect(bounds.X, bounds.Y, bounds.SizeX, bounds.SizeY);
         }
         static String Compress(String text)
         {

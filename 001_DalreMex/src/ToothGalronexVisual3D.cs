@@ -385,11 +385,11 @@ namespace DalreMex.Modeling
 
                 var distalData =
                     await
-                    GalronexSerivceClient.PenetrationContactPositionDistal(Key, mesialDistalTooth.Key, section, mesial);
+                    GalronexSerivceClient.PenetrationContactPositionDistal(ToothId, mesialDistalTooth.ToothId, section, mesial);
 
                 if (distalData == null)
                 {
-                    MessageBox.Show(string.Format("{0}, {1} collided during transformation!", Key, mesialDistalTooth.Key));
+                    MessageBox.Show(string.Format("{0}, {1} collided during transformation!", ToothId, mesialDistalTooth.ToothId));
                     return;
 
                 }
@@ -401,7 +401,7 @@ namespace DalreMex.Modeling
                                         SideTransformation =
                                             mesialDistalTooth.SimulatedPreTreatmenTransform3D(
                                                 section).Value,
-                                        Value = distalData.GetAverageDistance()
+                                        Penetration = distalData.GetAverageDistance()
                                     });
             }
           

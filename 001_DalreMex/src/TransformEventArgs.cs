@@ -2,7 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Media3D;
 using HelixToolkit.Wpf;
-using TheModel;
+using static DalreMex.TheModel;
 
 
 namespace DalreMex
@@ -20,7 +20,7 @@ namespace DalreMex
 
         public bool Manual { get; set; }
 
-        public TransformEventArgs(Direction dir, TransformType type, Viewport3D viewport, TransformationOption transformationOption, ModelTypes modelType)
+        public TransformEventArgs(Direction dir, TransformType type, Viewport3D viewport, TransformationOption transformationOption, ModelTypes modelType = ModelTypes.Bracket)
         {
             Viewport = viewport;
             var movementRatio = ((MainWindow)System.Windows.Application.Current.MainWindow).MovementsSpeed;

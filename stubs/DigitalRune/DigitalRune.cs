@@ -111,10 +111,7 @@ namespace DigitalRune.Geometry.Collisions
     {
         public CollisionDomain(CollisionDetection collisionDetection)
         {
-            CollisionDetection = collisionDetection;
         }
-
-        internal CollisionDetection CollisionDetection { get; }
 
         public ICollection<CollisionObject> CollisionObjects { get; } = new List<CollisionObject>();
     }

@@ -56,7 +56,8 @@ namespace TriangleNet
             var points = input.Points;
             var next = input.Segments.ToDictionary(s => s.Item1, s => s.Item2 < points.Count ? s.Item2 : 0);
             var ring = new List<int>();
-            for (var i = 0; !ring.Contains(i) && next.ContainsKey(i); i = next[i])
+            var seen = new HashSet<int>();
+            for (var i = 0; seen.Add(i) && next.ContainsKey(i); i = next[i])
             {
                 if (ring.Count == 0 || points[i] != points[ring[ring.Count - 1]])
                 {

@@ -17,11 +17,7 @@ using System.Xml.Linq;
 using DalreMex;
 using DalreMex.Aligners;
 using DalreMex.CustomUIs;
-using DalreMex.DataManipulation;
-using DalreMex.HelperWindows;
 using DalreMex.Modeling;
-using DalreMex.ViewportControls;
-using DalreMex.ViewPortControls;
 using DalreMex.WCFService;
 using TorviLio;
 using DigitalRune.Geometry;
@@ -35,7 +31,6 @@ using Size = System.Windows.Size;
 using Vector3D = System.Windows.Media.Media3D.Vector3D;
 using System.Net;
 using Windows = System.Windows;
-using DalreMex.Reporting.Graphs;
 using System.Runtime.CompilerServices;
 using System.Windows.Media.Media3D;
 
@@ -305,8 +300,8 @@ namespace DalreMex
         {
             BitmapImage animation = new BitmapImage(new Uri("Assets/loading.gif", UriKind.Relative));
 
-            ImageBehavior.SetAnimatedSource(AnimatedImage, animation);
-            Statusbar.Visibility = Visibility.Visible;
+            AnimatedImage.Source = animation;
+            StatusBar1.Visibility = Visibility.Visible;
 
             if (MediaVersion == null)
             {
@@ -326,7 +321,7 @@ namespace DalreMex
             String currentDirectory = Path.GetTempPath();
             var caseDir = Path.Combine(currentDirectory, "AViewer");
             if (!Directory.Exists(caseDir)) Directory.CreateDirectory(caseDir);
-            caseDir = Path.Combine(caseDir, caseid);
+            caseDir = Path.Combine(caseDir, caseid.ToString());
             if (!Directory.Exists(caseDir)) Directory.CreateDirectory(caseDir);
             String cachedFileMd5 = Path.Combine(caseDir, _mediaSender.Code + "_" + MediaVersion.Code + ".md5");
             String cachedFilePath = Path.Combine(caseDir, _mediaSender.Code + MediaVersion.Code + ".stl");
@@ -371,7 +366,7 @@ namespace DalreMex
                             if (MediaVersion.MSV.MD5 != null &&
                                 !sr.ReadToEnd().Replace("\r\n", "").Equals(MediaVersion.MSV.MD5))
                             {
-                                this.MainViewModel.Model = StlHelper.Load(cachedFilePath, arch);
+                                this.MainViewModel.AddGalronexVisual(StlHelper.Load(cachedFilePath, arch));
                             }
                         }
                         if (md5 == MediaVersion.MSV.MD5)
@@ -382,7 +377,7 @@ namespace DalreMex
                             }
                             else
                             {
-                                this.MainViewModel.Model = StlHelper.Load(cachedFilePath, arch);
+                                this.MainViewModel.AddGalronexVisual(StlHelper.Load(cachedFilePath, arch));
                             }
                         }
                         else
@@ -412,7 +407,7 @@ namespace DalreMex
                         model3D.MDL_Filename = MediaVersion.MSV.LocalFileName;
                         base.Dispatcher.Invoke(delegate()
                         {
-                            this.MainViewModel.Model = model3D;
+                            this.MainViewModel.AddGalronexVisual(model3D);
                         });
                        
                         if (!File.Exists(cachedFileMd5))
@@ -434,7 +429,7 @@ namespace DalreMex
 
                     if (File.Exists(Path.Combine(caseDir, MediaVersion.Code + MediaVersion.Code + ".obj")))
                     {
-                        this.MainViewModel.Model = GalronexObjHelper.Load(Path.Combine(caseDir, MediaVersion.Code + MediaVersion.Code + ".obj"), arch);
+                        this.MainViewModel.AddGalronexVisual(GalronexObjHelper.Load(Path.Combine(caseDir, MediaVersion.Code + MediaVersion.Code + ".obj"), arch));
                     }
                     else
                     {
@@ -455,7 +450,7 @@ namespace DalreMex
                         else
                         {
                             this.Model = StlHelper.Load(Path.Combine(LogPath, fileName), arch);
-                            this.MainViewModel.Model = GalronexObjHelper.Load(Path.Combine(caseDir, MediaVersion.Code + MediaVersion.Code + ".obj"), arch);
+                            this.MainViewModel.AddGalronexVisual(GalronexObjHelper.Load(Path.Combine(caseDir, MediaVersion.Code + MediaVersion.Code + ".obj"), arch));
                         }
                     }
                 }
@@ -464,13 +459,30 @@ namespace DalreMex
 
 
         public bool CloudRevisions { get; set; }
+
+        /// <summary>
+        /// Folder the downloaded models and their info files go to.
+        /// </summary>
+        public string LogPath { get; set; } = Path.Combine(Path.GetTempPath(), "AViewer");
+
+        private string token;
+
+        public MediaSenderVersionModel MediaVersion { get; set; }
+
+        private MediasSenders _mediaSender;
+
+        private DalreMexServiceClient client;
+
+        public TheModel Model { get; set; }
+
+        private CloudHelper cloudHelper => MainViewModel.cloudHelper;
         public async Task LoadGumPoints()
         {
             var arch = (this.MediaVersion.Code.Equals("U") ? TheModel.Arches.Upper : TheModel.Arches.Lower);
             var currentDirectory = Path.GetTempPath();
             var caseDir = Path.Combine(currentDirectory, "AViewer");
             if (!Directory.Exists(caseDir)) Directory.CreateDirectory(caseDir);
-            caseDir = Path.Combine(caseDir, caseid);
+            caseDir = Path.Combine(caseDir, caseid.ToString());
             if (!Directory.Exists(caseDir)) Directory.CreateDirectory(caseDir);
 
             if (!File.Exists(Path.Combine(caseDir, MediaVersion.Code + MediaVersion.Code + ".obj")))
@@ -490,7 +502,7 @@ namespace DalreMex
                 else
                 {
                     this.Model = StlHelper.Load(Path.Combine(LogPath, fileName), arch);
-                    this.MainViewModel.Model = GalronexObjHelper.Load(Path.Combine(caseDir, MediaVersion.Code + MediaVersion.Code + ".obj"), arch);
+                    this.MainViewModel.AddGalronexVisual(GalronexObjHelper.Load(Path.Combine(caseDir, MediaVersion.Code + MediaVersion.Code + ".obj"), arch));
                 }
             }
         }
@@ -646,6 +658,11 @@ namespace DalreMex
             }
             resizedImage.Render(drawVisual);
             return resizedImage;
+        }
+
+        private void EnableControlsCommonToBothModes()
+        {
+            EnableControls();
         }
 
         private void EnableControls(Boolean enable = true)

@@ -45,6 +45,8 @@ namespace DalreMex
 
         public TeethMeassuresWindow Tmeasures { get; set; }
 
+        public bool OperatingWithProcedures { get; set; }
+
         public bool Measuring
         {
             get { return _measuring; }

@@ -9,10 +9,8 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Media3D;
-using DalreMex.IsolatedTeeth;
 using DalreMex.Modeling;
 using DalreMex.Modifications;
-using DalreMex.Utils;
 using FontAwesome.WPF;
 using HelixToolkit.Wpf;
 using Microsoft.WindowsAzure.Storage.Blob;
@@ -92,7 +90,7 @@ namespace DalreMex
                 Dispatcher.Invoke(new Action(() =>
                 {
                     if (MainViewModel != null)
-                        MainViewModel.Model.Opacity = 0;
+                        MainViewModel.FileList.ChangeProperties(opacity: 0);
                 }));
             }
         }
@@ -140,7 +138,7 @@ namespace DalreMex
         private void Button_Click_1(object sender, RoutedEventArgs e)
         {
             movetoPost = false;
-            MainViewModel.MoveTo(0, showScrews: true);
+            MainViewModel.MoveTo(0, showbrackets: true);
 
         }
 

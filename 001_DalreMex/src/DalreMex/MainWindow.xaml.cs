@@ -13,17 +13,11 @@ using Newtonsoft.Json;
 using System.Windows.Documents;
 using System.Collections.Generic;
 using System.Security.Authentication;
-using DalreMex.Reports;
-using DalreMex.Controls;
 using DalreMex.Modifications;
 using DalreMex.Modeling;
 using DalreMex.Models;
 using DalreMex.Tools;
-using DalreMex.Generators;
-using DalreMex.Sections;
-using DalreMex.TemplateService;
-using TorviLio.Entities;
-using RP.Measurements;
+using LanbeZa.TemplateService;
 
 namespace DalreMex
 {
@@ -192,6 +186,42 @@ namespace DalreMex
         }
 
         public bool Test { get; set; }
+
+        public bool SaveSucceed { get; set; }
+
+        private bool _isBusy;
+
+        public bool IsBusy
+        {
+            get => _isBusy;
+            set
+            {
+                _isBusy = value;
+                Dispatcher.Invoke(() => busy.IsBusy = value);
+            }
+        }
+
+        /// <summary>
+        /// The revisions JSON MainViewModel serialises last.
+        /// </summary>
+        public string CloudRevision { get; set; }
+
+        /// <summary>
+        /// The case's folder in the cloud storage.
+        /// </summary>
+        public string CloudId => caseid.ToString();
+
+        /// <summary>
+        /// The order this window downloaded: the case, whose revisions are stored under its id.
+        /// </summary>
+        public CaseOrder DownLoadedOrder => new CaseOrder { OrderId = caseid.ToString() };
+
+        public class CaseOrder
+        {
+            public string OrderId { get; set; }
+        }
+
+        public bool? IsVorticoSmileOn { get; set; }
 
         private void SetLanguageDictionary()
         {

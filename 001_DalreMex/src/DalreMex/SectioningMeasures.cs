@@ -77,11 +77,11 @@ namespace DalreMex
             }
         }
 
-        public void UpdatePoint(Point newPosition, bool move = true)
+        public void UpdatePoint(Point newPosition, bool isHitTest = true)
         {
             if (toothW != null)
             {
-                if (!move)
+                if (!isHitTest)
                 {
                     toothW.DrawPoint2(newPosition);
                     Save();

@@ -19,6 +19,13 @@ namespace DalreMex
             InitializeComponent();
         }
 
+        public void ShowActivateTopmost()
+        {
+            Show();
+            Activate();
+            Topmost = true;
+        }
+
         void Window_Closing(object sender, CancelEventArgs e)
         {
             e.Cancel = true;

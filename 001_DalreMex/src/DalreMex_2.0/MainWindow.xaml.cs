@@ -1,4 +1,3 @@
-using Accord.Video.FFMPEG;
 using DalreMex.Aligners;
 using DalreMex.CaseService;
 using DalreMex.Extensions;
@@ -42,13 +41,9 @@ using Path = System.IO.Path;
 using Point = System.Windows.Point;
 using Timer = System.Timers.Timer;
 using System.Windows.Threading;
-using VectorRP;
-using Shape;
 using System.Windows.Controls.Primitives;
-using Microsoft.Runtime.CompilerServices;
 using Color = System.Drawing.Color;
 using Rectangle = System.Drawing.Rectangle;
-using DalreMex_2._0.EventLogService;
 using TorviLio;
 using Matrix3D = System.Windows.Media.Media3D.Matrix3D;
 using DalreMex.Properties;
@@ -186,7 +181,7 @@ namespace DalreMex
             await SaveToothAxis(false, true, true);
         }
 
-        private async Task<bool> SaveToothAxis(bool includeSetups, bool showSuccessMessage, bool saveToCloud = false)
+        public async Task<bool> SaveToothAxis(bool includeSetups, bool showSuccessMessage, bool saveToCloud = false)
         {
 
             MainViewModel.DownloadingStatus = "Saving Revisions...";
@@ -335,7 +330,7 @@ namespace DalreMex
                 double counter = 0;
                 foreach (var item in key.FromTeethList)
                 {
-                    StatusProgress.Value = counter++ / total * 100;
+                    LoadingProgressBar.Value = counter++ / total * 100;
                     string valueString = null;
                     string pathAndName = null;
                     await TaskEx.Run(() =>
@@ -436,31 +431,31 @@ namespace DalreMex
                 if (key.FromTeethList[12] == 1)
                     counter++;
                 MainViewModel.UpdateViewModelToFinish();
-                StatusProgress.Value = counter / total * 100;
+                LoadingProgressBar.Value = counter / total * 100;
                 exporter2.ExportModelVisual3DG(folder + "/Setup" + (MainViewModel.AlignerData.Count + 1) + ".stl", MainViewModel.AllVisuals);
 
                 counter++;
-                StatusProgress.Value = counter / total * 100;
+                LoadingProgressBar.Value = counter / total * 100;
                 exporter2.ExportModelVisual3DG(folder + "/Gingiva.stl", MainViewModel.GetFinalBones());
 
                 counter++;
-                StatusProgress.Value = counter / total * 100;
+                LoadingProgressBar.Value = counter / total * 100;
                 MainViewModel.RemoveGingiva();
                 exporter2.ExportModelVisual3DG(folder + "/Attachments.stl", ParentTheModel3);
 
                 counter++;
-                StatusProgress.Value = counter / total * 100;
+                LoadingProgressBar.Value = counter / total * 100;
                 exporter2.ExportModelVisual3DG(folder + "/ArchWire.stl", new List<ModelVisual3D>() { MainViewModel.WireToothModel });
                 if (!MainViewModel.WiresAreFixed)
                 {
-                    StatusProgress.Value = (++counter) / total * 100;
+                    LoadingProgressBar.Value = (++counter) / total * 100;
                     var wireModel = MainViewModel.BeforeWireToothModel.Clone();
                     ToothGalronexVisual3D.ApplyToVisualModels(MainViewModel.Teeth.Where(p => p.Key != 0), vis => (GeometryModel3D)wireModel);
                     exporter2.ExportModelVisual3DG(folder + "/BeforeArchWire.stl",
-                        new List<ModelVisual3D> { wireModel });
+                        new List<ModelVisual3D> { new ModelVisual3D { Content = wireModel } });
                 }
                 counter++;
-                StatusProgress.Value = counter / total * 100;
+                LoadingProgressBar.Value = counter / total * 100;
                 for (TheModel.Arches i = TheModel.Arches.Upper; i <= TheModel.Arches.Lower; i++)
                 {
                     {
@@ -473,7 +468,7 @@ namespace DalreMex
 
                 }
                 counter++;
-                StatusProgress.Value = counter / total * 100;
+                LoadingProgressBar.Value = counter / total * 100;
 
                
                 
@@ -481,6 +476,42 @@ namespace DalreMex
             StatusTb.Text = "Completed";
            
 
+        }
+
+        private StlExporter measureExporter;
+
+        /// <summary>
+        /// The second view port the export reports to; the window shows none, so it stays null.
+        /// </summary>
+        internal GalronexViewPort ViewPort2;
+
+        /// <summary>
+        /// The attachments of the case, exported to Attachments.stl.
+        /// </summary>
+        private IEnumerable<ModelVisual3D> ParentTheModel3 => MainViewModel.AllVisuals2.OfType<AttachmentVsiVisual>();
+
+        /// <summary>
+        /// The label of one exported stage: its number out of the stages exported.
+        /// </summary>
+        private string KeyToValueString(AlignerSectionKeys key, string value)
+        {
+            return value + "/" + key.FromTeethList.Count;
+        }
+
+        /// <summary>
+        /// Writes the teeth as they stand at the current stage to one STL file.
+        /// </summary>
+        private void ExportActuals(string pathAndName, AlignerSectionKeys key)
+        {
+            measureExporter.ExportModelVisual3DG(pathAndName, MainViewModel.AllVisuals.OfType<ToothGalronexVisual3D>());
+        }
+
+        /// <summary>
+        /// Writes every visual of the current setup to one STL file.
+        /// </summary>
+        private void ExportSetup(string file)
+        {
+            measureExporter.ExportModelVisual3DG(file, MainViewModel.AllVisuals);
         }
     }
 }

@@ -19,7 +19,6 @@ using DalreMex.Modeling;
 using System.Windows.Input;
 using DalreMex.Aligners;
 using Mindscape.Raygun4Net;
-using DalreMex.AlignerOrder;
 using TorviLio;
 
 namespace DalreMex
@@ -36,11 +35,13 @@ namespace DalreMex
         {
             Upper,
             Lower,
-            Both
+            Both,
+            None
         }
 
         public ModelVisual3D _model;
         public CloudHelper cloudHelper;
+        public RaygunClient raygun => App._client;
         public List<string> TeethIDs;
         public string CurrentToothID;
         public int CaseID;
@@ -59,6 +60,18 @@ namespace DalreMex
             get
             {
                 return VsiList;
+            }
+        }
+
+        public List<VsiVisual> VsiList { get; set; }
+        public List<Stripper> Strippers { get; set; }
+        public List<StripperData> CloudStrippers { get; set; }
+
+        public IEnumerable<ToothGalronexVisual3D> AllToothVisual3Ds
+        {
+            get
+            {
+                return AllVisuals.OfType<ToothGalronexVisual3D>();
             }
         }
 
@@ -415,6 +428,30 @@ namespace DalreMex
 
         public DispatcherTimer GumTimer { get; set; }
         public DispatcherTimer PenetrationTimer { get; set; }
+
+        /// <summary>
+        /// Stops the gum and penetration timers while a save runs; false while a penetration pass is still running.
+        /// </summary>
+        public bool Pause()
+        {
+            if (CalculatingPenetration)
+                return false;
+            mainWindow.Dispatcher.Invoke(new Action(() =>
+            {
+                GumTimer.Stop();
+                PenetrationTimer.Stop();
+            }));
+            return true;
+        }
+
+        public void Resume()
+        {
+            mainWindow.Dispatcher.Invoke(new Action(() =>
+            {
+                GumTimer.Start();
+                PenetrationTimer.Start();
+            }));
+        }
         public Guid? TransformationId { get; set; }
         public DataProperty Transformations { get; set; }
         private void cloudHelper_CloudBlockBlobDownloaded(TheModel model)
@@ -588,6 +625,68 @@ namespace DalreMex
             return null;
         }
 
+        /// <summary>
+        /// Builds the visuals of every downloaded model not loaded yet; the models of an ALB case join the file list.
+        /// </summary>
+        public void LoadAllModels()
+        {
+            foreach (var model in FileList.Models.Where(p => p.Downloaded && p.Models.Childrens.Count == 0).ToList())
+            {
+                var albModels = LoadModel(model, mainWindow.ViewPort1, mainWindow);
+                if (albModels == null)
+                    continue;
+                foreach (var albModel in albModels.ToList().Where(p => !FileList.Models.Contains(p)))
+                {
+                    FileList.Models.Add(albModel);
+                }
+            }
+            Update();
+        }
+
+        /// <summary>
+        /// An STL file (a dropped or 3Shape-exported arch) becomes a model of the case; the file name tells the arch.
+        /// </summary>
+        public void ImportStl(string file)
+        {
+            var name = Path.GetFileNameWithoutExtension(file).ToLower();
+            var arch = name.Contains("lower") || name.Contains("mandib") ? TheModel.Arches.Lower : TheModel.Arches.Upper;
+            var model = StlHelper.Load(file, arch);
+            model.Version = FileList.Models.Select(p => p.Version).DefaultIfEmpty(0).Max();
+            AddGalronexVisual(model);
+            if (ModelStatus == null)
+            {
+                ModelStatus = new ModelStatus(FileList);
+            }
+            ModelStatus.SelectedVersion = model.Version;
+            Update();
+        }
+
+        /// <summary>
+        /// Downloads the media sender's STL to path unless it is cached there, and shows it as its arch's model.
+        /// </summary>
+        public void LoadStlFile(WCFService.MediasSenders mediaSender, string path)
+        {
+            var media = mediaSender.MediaSenders.First(p => p.Extension.Equals(".stl"));
+            if (!File.Exists(path))
+            {
+                File.Copy(cloudHelper.Download(media.MSV.LocalFileName, DalreMexService.GetClient().GetToken()), path, true);
+            }
+            AddGalronexVisual(StlHelper.Load(path, media.Code.Equals("U") ? TheModel.Arches.Upper : TheModel.Arches.Lower));
+        }
+
+        /// <summary>
+        /// Downloads the media sender's OBJ to path unless it is cached there, and shows it as its arch's model.
+        /// </summary>
+        public void LoadObjFile(WCFService.MediasSenders mediaSender, string path)
+        {
+            var media = mediaSender.MediaSenders.First(p => p.Extension.Equals(".obj"));
+            if (!File.Exists(path))
+            {
+                File.Copy(cloudHelper.Download(media.MSV.LocalFileName, DalreMexService.GetClient().GetToken()), path, true);
+            }
+            AddGalronexVisual(GalronexObjHelper.Load(path, media.Code.Equals("U") ? TheModel.Arches.Upper : TheModel.Arches.Lower));
+        }
+
         public static IEnumerable<TheModel> LoadModel(TheModel model, GalronexViewPort viewPort, MainWindow mainWindow)
         {
             try
@@ -635,7 +734,7 @@ namespace DalreMex
 
         private static IEnumerable<TheModel> LoadAlbModel(TheModel model, GalronexViewPort viewPort, MainWindow mainWindow)
         {
-            return model.Models.LoadAlbModels(model, viewPort);
+            return LoadAlbModels(model, viewPort, mainWindow);
         }
     }
 }

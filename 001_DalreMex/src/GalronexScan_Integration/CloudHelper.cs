@@ -12,7 +12,6 @@ using System.Security.Cryptography;
 using Ionic.Zip;
 using Newtonsoft.Json;
 using Mindscape.Raygun4Net;
-using Raygun_VS.Messages;
 using System.Threading;
 using Microsoft.WindowsAzure.Storage.Queue;
 using Microsoft.WindowsAzure.Storage.Blob.Protocol;
@@ -21,7 +20,6 @@ using Microsoft.WindowsAzure.Storage.File;
 using Microsoft.WindowsAzure.Storage.Shared.Protocol;
 using Microsoft.WindowsAzure.Storage.Queue.Protocol;
 using System.Net.Http;
-using ReadWriteBinaries;
 using System.Threading.Tasks;
 using System.Windows.Media.Media3D;
 using DynamicProperty;
@@ -248,6 +246,20 @@ namespace DalreMex
 
             t.Start(container);
 
+        }
+
+        public string Download(string fileName, string token)
+        {
+            var blob = new CloudBlockBlob(new Uri(Client.BaseUri, fileName), new Microsoft.WindowsAzure.Storage.Auth.StorageCredentials(token));
+            String downloadPath = Path.GetTempPath() + "\\AViewer\\" + MainWindow.caseid + "\\";
+            if (!Directory.Exists(downloadPath))
+            {
+                Directory.CreateDirectory(downloadPath);
+            }
+
+            String path = downloadPath + Path.GetFileName(fileName);
+            blob.DownloadToFile(path, FileMode.Create);
+            return path;
         }
 
         public void RemoveAllModelsFromCloud(string containerName, string subFolder, List<string> exceptList = null)

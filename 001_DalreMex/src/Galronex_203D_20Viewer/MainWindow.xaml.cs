@@ -18,13 +18,10 @@ namespace DalreMex
     using Extensions;
     using FontAwesome.WPF;
     using HelixToolkit.Wpf;
-    using Infrastructure;
     using Microsoft.WindowsAzure.Storage;
     using Microsoft.WindowsAzure.Storage.Blob;
     using Modeling;
     using Models;
-    using Screenshot;
-    using Visuals;
     using Color = System.Windows.Media.Color;
     /// <summary>
     /// Interaction logic for MainWindow.xaml

@@ -16,12 +16,9 @@ using System.Windows.Threading;
 using DalreMex.Annotations;
 using DalreMex.Extensions;
 using DalreMex.Helpers;
-using DalreMex.Model;
 using DalreMex.Modeling;
-using DalreMex.Modeling.Curves;
 using DalreMex.Properties;
 using DigitalRune.Mathematics.Algebra;
-using DynamicPropertyDependencies;
 using HelixToolkit.Wpf;
 using Microsoft.Win32;
 using Color = System.Windows.Media.Color;
@@ -270,9 +267,9 @@ namespace DalreMex
                             {
                                 stl = null;
                                 stl = FixCallibratedGeometry(Exporter.ExportToString(meshNew));
-                                File.WriteAllText(System.IO.Path.GetTempPath() + @"Galronex/" + $"{ViewPort1.SelectedTooth.AxisToothVisual.ToothNumber}_{ViewPort1.SelectedTooth.ToothSide}_{ViewPort1.SelectedTooth.ParentTheModel.Arch}.stl", stl, Encoding.GetEncoding(1252));
+                                File.WriteAllText(System.IO.Path.GetTempPath() + @"Galronex/" + $"{ViewPort1.SelectedTooth.AxisToothVisual.ToothNumber}_{ViewPort1.SelectedTooth.ToothQuadrant}_{ViewPort1.SelectedTooth.ParentTheModel.Arch}.stl", stl, Encoding.GetEncoding(1252));
 
-                                stlFiles.Add(System.IO.Path.GetTempPath() + @"Galronex/" + $"{ViewPort1.SelectedTooth.AxisToothVisual.ToothNumber}_{ViewPort1.SelectedTooth.ToothSide}_{ViewPort1.SelectedTooth.ParentTheModel.Arch}.stl" + "~" + hash + transformString);
+                                stlFiles.Add(System.IO.Path.GetTempPath() + @"Galronex/" + $"{ViewPort1.SelectedTooth.AxisToothVisual.ToothNumber}_{ViewPort1.SelectedTooth.ToothQuadrant}_{ViewPort1.SelectedTooth.ParentTheModel.Arch}.stl" + "~" + hash + transformString);
                             }
                             meshNew.Freeze();
                         }
@@ -357,12 +354,6 @@ namespace DalreMex
 
         }
 
-        public async Task<bool> SaveToothAxis(bool includeSetups, bool showSuccessMessage, bool saveToCloud = true)
-        {
-            string ret = await TShelper.SaveToothAxis(this, includeSetups, showSuccessMessage, saveToCloud: saveToCloud);
-            return true;
-        }
-
         public string UserName { get; set; }
         public bool ShowAlignerControls
         {
@@ -406,11 +397,35 @@ namespace DalreMex
 
         public bool MoreThanTwoAligners { get; set; }
 
+        private void Invalidate()
+        {
+            InvalidateVisual();
+        }
+
+        /// <summary>
+        /// MD5 of the given file contents, as hex.
+        /// </summary>
+        private static string Md5File(string contents)
+        {
+            using (var md5 = System.Security.Cryptography.MD5.Create())
+            {
+                return BitConverter.ToString(md5.ComputeHash(Encoding.GetEncoding(1252).GetBytes(contents))).Replace("-", "").ToLowerInvariant();
+            }
+        }
+
+        /// <summary>
+        /// Saves the tooth axes with every setup, aligner and attachment of the case.
+        /// </summary>
+        private async Task SaveEverything()
+        {
+            await SaveToothAxis(true, true, true);
+        }
+
         public bool ShowAttachments { get; set; }
 
         private async void SaveToothAxisBn_Click(object sender, RoutedEventArgs e)
         {
-            await MainViewModel.SaveToothAligners();
+            await MainViewModel.SaveRevisions();
             await SaveEverything();
         }
         #endregion

@@ -14,11 +14,8 @@ using System.Windows.Media;
 using System.Windows.Media.Media3D;
 using System.Windows.Threading;
 using Newtonsoft.Json;
-using DalreMex.Dialogs;
 using DalreMex.Extensions;
 using DalreMex.Helpers;
-using DalreMex.Misc;
-using DalreMex.Modeling.Interfaces;
 using DalreMex.Modifications;
 using HelixToolkit.Wpf;
 using Newtonsoft.Json.Linq;
@@ -327,11 +324,11 @@ namespace DalreMex.Modeling
                 {
                     if (MyTooth.AxisVisualBox == null)
                     {
-                        MyTooth.AddBox(center: false, top: false, bottom: false, backandforth: false, update: false);
+                        MyTooth.AddBox(false, false, false, false, false);
                     }
                     else
                     {
-                        MyTooth.AddBox(center: false, top: false, bottom: false, backandforth: false, update: false);
+                        MyTooth.AddBox(false, false, false, false, false);
                     }
                 }
             }
@@ -660,7 +657,7 @@ namespace DalreMex.Modeling
                 {
                     MainViewModel.MoveTo(previousSection);
                 }
-                MyTooth.AddBox(center: false, top: false, bottom: false, backandforth: false, update: false);
+                MyTooth.AddBox(false, false, false, false, false);
             }
         }
 
@@ -722,7 +719,7 @@ namespace DalreMex.Modeling
             {
                 Scroll(-100, false, bracketOnly: true);
             }
-            MyTooth.AddBox(center: false, top: false, bottom: false, backandforth: false, update: false);
+            MyTooth.AddBox(false, false, false, false, false);
         }
 
         public ArchWireVisual3D UpperWireTube3D

@@ -1,4 +1,3 @@
-using DalreMex.Contenu;
 using System.Collections.Generic;
 using System.Windows.Media;
 using System.Windows.Media.Media3D;

@@ -1,12 +1,9 @@
-using DalreMex.Anatomic;
-using DalreMex.Contenu;
 using DalreMex.Extensions;
 using DalreMex.Modifications;
 using System.Windows;
 using Key = System.Windows.Input.Key;
-using HitTestResult = System.Windows.Media.Media3D.HitTestResult;
+using HitTestResult = System.Windows.Media.HitTestResult;
 using Model3D = System.Windows.Media.Media3D.Model3D;
-using ReferencePoint = DalreMex.Contenu.ReferencePoint;
 
 namespace DalreMex.Modeling
 {

@@ -7,16 +7,11 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Media3D;
 using DalreMex.Aligners;
-using DalreMex.Alignment;
 using DalreMex.Extensions;
-using DalreMex.Library;
-using DalreMex.ToothModel;
 using DigitalRune.Geometry;
 using DigitalRune.Geometry.Meshes;
 using DigitalRune.Geometry.Shapes;
 using HelixToolkit.Wpf;
-using TheModel;
-using View;
 
 namespace DalreMex.Modeling
 {
@@ -176,7 +171,7 @@ namespace DalreMex.Modeling
                 var p2 = transform.Transform(ContactPositions.Positions[ContactPositions.TriangleIndices[i + 1]]);
                 var p3 = transform.Transform(ContactPositions.Positions[ContactPositions.TriangleIndices[i + 2]]);
 
-                mesh.Add(new Triangle(new DigitalRune.Mathematics.Algebra.Vector3F((float)p1.X, (float)p1.Y, (float)p1.Z), new DigitalRune.Mathematics.Algebra.Vector3F((float)p2.X, (float)p2.Y, (float)p2.Z), new DigitalRune.Mathematics.Algebra.Vector3F((float)p3.X, (float)p3.Y, (float)p3.Z)), true);
+                mesh.Add(new DigitalRune.Geometry.Shapes.Triangle(new DigitalRune.Mathematics.Algebra.Vector3F((float)p1.X, (float)p1.Y, (float)p1.Z), new DigitalRune.Mathematics.Algebra.Vector3F((float)p2.X, (float)p2.Y, (float)p2.Z), new DigitalRune.Mathematics.Algebra.Vector3F((float)p3.X, (float)p3.Y, (float)p3.Z)), true);
             }
             var shape = new TriangleMeshShape(mesh);
             return new GeometricObject(shape);

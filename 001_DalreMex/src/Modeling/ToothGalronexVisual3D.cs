@@ -7,16 +7,12 @@ using System.Windows;
 using DalreMex.Extensions;
 using System.Xml.Serialization;
 using System.ServiceModel;
-using DalreMex.Miscellaneous;
 using System.Windows.Input;
 using HelixToolkit.Wpf;
 using DalreMex.Modifications;
 using DalreMex.Helpers;
 using DynamicProperty;
 using System.Windows.Controls;
-using DalreMex.ViewModels;
-using DalreMex.Aligners.Services;
-using DalreMex.CloudOperation;
 using System.IO;
 namespace DalreMex.Modeling
 {
@@ -423,7 +419,7 @@ namespace DalreMex.Modeling
                     }
                 }
            
-                Point3D CenterRoot = this.Content.Bounds.GetCenterfromBounds();
+                Point3D CenterRoot = this.Content.Bounds.GetCenter();
                 RotateTransform3D rotateTransform3D = new RotateTransform3D(new AxisAngleRotation3D(vector3D, e.RotationAngle))
                 {
                     CenterX = CenterRoot.X,

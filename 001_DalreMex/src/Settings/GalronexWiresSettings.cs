@@ -4,10 +4,13 @@ using System.Collections.Generic;
 namespace DalreMex.Modeling
 {
     [DataContract]
-    public class WireData
+    public partial class WireData
     {
         [DataMember]
         public ArchWireData UpperWire { get; set; }
+
+        [DataMember]
+        public ArchWireData LowerWire { get; set; }
 
         [DataMember]
         public string Name { get; set; }

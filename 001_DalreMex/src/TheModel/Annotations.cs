@@ -22,4 +22,9 @@ namespace DalreMex.Annotations
         Members = 2,
         WithMembers = Itself | Members
     }
+
+    [AttributeUsage(AttributeTargets.Method | AttributeTargets.Parameter | AttributeTargets.Property | AttributeTargets.Delegate | AttributeTargets.Field)]
+    public sealed class NotNullAttribute : Attribute
+    {
+    }
 }

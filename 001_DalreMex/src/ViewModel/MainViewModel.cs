@@ -14,7 +14,6 @@ using DalreMex.Modeling;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using Modeling;
-using DalreMex.Modeling.Helper;
 using System.Windows.Forms;
 using DalreMex.Helpers;
 using HelixToolkit.Wpf;
@@ -37,14 +36,13 @@ using Binding = System.Windows.Data.Binding;
 using Point3DCollection = System.Windows.Media.Media3D.Point3DCollection;
 using Plane3D = HelixToolkit.Wpf.Plane3D;
 using Microsoft.CSharp.RuntimeBinder;
-using DalreMex.Const;
 using DalreMex.Aligners;
 
 namespace DalreMex
 {
     public partial class MainViewModel : Observable
     {
-        public void LoadWirePoints(bool fromFiles = false)
+        public void LoadWirePoints(bool fromFiles = false, bool logIncidents = false)
         {
             if (fromFiles)
             {
@@ -115,6 +113,7 @@ namespace DalreMex
                             }
                             catch (Exception ex)
                             {
+                                if (logIncidents) raygun.SendInBackground(ex);
                             }
 
                         });
@@ -138,7 +137,7 @@ namespace DalreMex
 
             var builder = new TheModelBuilder(arch + "Wire", arch, TheModel.ModelTypes.Wire);
 
-            var visual = new WireGalronexVisual3D(0, builder.TheModel, mainWindow.ViewPort1, arch: arch);
+            var visual = new WireGalronexVisual3D(0, builder.TheModel, mainWindow.ViewPort1, null, arch);
 
             visual.LoadManipulatorsFromCloud((dynamic)revision);
 
@@ -159,7 +158,7 @@ namespace DalreMex
                                 : TheModel.Arches.Lower;
             var builder = new TheModelBuilder(arch + "Wire", arch, TheModel.ModelTypes.Wire);
 
-            var visual = new WireGalronexVisual3D(0, builder.TheModel, mainWindow.ViewPort1, arch: arch);
+            var visual = new WireGalronexVisual3D(0, builder.TheModel, mainWindow.ViewPort1, null, arch);
             if (wireData.SetupList != null)
             {
                 visual.LoadManipulatorsFromArchWireData(wireData.SetupList[setupName]);
@@ -193,7 +192,7 @@ namespace DalreMex
             sr.Dispose();
             var builder = new TheModelBuilder(arch + "Wire", arch, TheModel.ModelTypes.Wire);
 
-            var visual = new WireGalronexVisual3D(0, builder.TheModel, mainWindow.ViewPort1, arch: arch);
+            var visual = new WireGalronexVisual3D(0, builder.TheModel, mainWindow.ViewPort1, null, arch);
             visual.LoadManipulatorsFromArchWireData(wire.UpperWire);
             AddGalronexVisual(builder.AddVisualGetFinalTheModel(visual));
 
@@ -290,7 +289,63 @@ namespace DalreMex
             sw.Close();
         }
 
-        public void AlignAllTeethToWire(bool onlyBrackets, bool attachToPointOnly = false)
+        public List<ArchWirePointJson> ArchWirePoints { get; set; } = new List<ArchWirePointJson>();
+        public List<ArchWirePointJson> ArchWirePointsLower { get; set; } = new List<ArchWirePointJson>();
+
+        /// <summary>
+        /// The point of the upper arch plane the wire points are measured from; null while no wire plane is loaded.
+        /// </summary>
+        public Point3D? highPoint => UpperWirePlane?.Center;
+
+        /// <summary>
+        /// Takes the points of both arch wires again, with the arch plane's normal and their distance from the plane
+        /// (through the given point for the upper arch, through its own plane's center for the lower one).
+        /// </summary>
+        public void ApplyNormalToPlane(Point3D? planePoint)
+        {
+            ArchWirePoints = GetArchWirePoints(TheModel.Arches.Upper, planePoint, 1);
+            ArchWirePointsLower = GetArchWirePoints(TheModel.Arches.Lower, null, 1);
+        }
+
+        /// <summary>
+        /// Every step-th point of both arch wires and each arch plane's point; refresh redraws the wires first.
+        /// </summary>
+        public async Task<CloudResult> FindWirePoints(bool refresh, int step)
+        {
+            if (refresh)
+            {
+                foreach (var wire in AllVisuals.OfType<WireGalronexVisual3D>())
+                    wire.RefreshWire();
+            }
+
+            return new CloudResult
+            {
+                ArchWirePoint = GetArchWirePoints(TheModel.Arches.Upper, null, step),
+                ArchWirePointLower = GetArchWirePoints(TheModel.Arches.Lower, null, step),
+                ArchPlanePoint3D = UpperWirePlane?.Center,
+                ArchPlanePoint3DLower = LowerWirePlane?.Center
+            };
+        }
+
+        private List<ArchWirePointJson> GetArchWirePoints(TheModel.Arches arch, Point3D? planePoint, int step)
+        {
+            var points = new List<ArchWirePointJson>();
+            var wire = AllVisuals.OfType<WireGalronexVisual3D>().FirstOrDefault(p => p.ParentTheModel.Arch == arch);
+            if (wire?.Drawer?.Tube == null)
+                return points;
+
+            var normal = wire.Plane.GetPlaneVector3D();
+            normal.Normalize();
+            var origin = planePoint ?? wire.Plane.Center;
+            for (var i = 0; i < wire.Drawer.Tube.Path.Count; i += step)
+            {
+                var point = wire.GetPointInWireByIndex(i);
+                points.Add(new ArchWirePointJson { Point3D = point, Normal = normal, Value = Vector3D.DotProduct(point - origin, normal) });
+            }
+            return points;
+        }
+
+        public void AlignAllTeethToWire(bool onlyBrackets = false, bool attachToPointOnly = false)
         {
             MoveTo(100);
             foreach (var tooth in Tooths.Where(item => item.MyBracket != null))
@@ -472,7 +527,7 @@ namespace DalreMex
             {
                 if (
                     AllVisuals.OfType<ToothGalronexVisual3D>()
-                        .Count(item => item.Stage == -1 || item.OriginalGeometry == null || item.Tag == null) > 0)
+                        .Count(item => item.StripStage == -1 || item.OriginalGeometry == null || item.TagVisual == null) > 0)
                 {
                     if (
                         System.Windows.MessageBox.Show("There are teeth that have not been cut.", "ErrorsTolorate",
@@ -514,7 +569,7 @@ namespace DalreMex
                 modelName = TheModel.Arches.Mandible.ToString();
             }
 
-            var path = mainWindow.control.TeethContainer.Children.OfType<TeethListItem>().First().OriginalVisualModel3D.Model.CurrentFullName;
+            var path = mainWindow.control.TeethContainer.Children.OfType<TeethListItem>().First().OriginalVisualModel3D.Model.Path;
             if (Path.IsPathRooted(path) == false)
                 return;
 
@@ -522,7 +577,7 @@ namespace DalreMex
 
 
 
-            var d = new GalronexHelpers().GetFolderLocation(GalronexFolderTypes.AVieerTempCaseFilesFolder, mainWindow.caseid);
+            var d = GalronexHelpers.GetFolderLocation(GalronexFolderTypes.AVieerTempCaseFilesFolder, mainWindow.caseid);
             if (!string.IsNullOrEmpty(d) && Directory.Exists(d))
             {
                 path = d + GalronexStrings.Slash;
@@ -532,8 +587,8 @@ namespace DalreMex
 
             if (Directory.Exists(path))
             {
-                var tm = ((TheModel)mainWindow.control.TeethContainer.Children.OfType<TeethListItem>().First().OriginalVisualModel3D.Model).ParentTheModel;
-                if (tm.UnitType == Modeling.Model.UnitTypes.Inch)
+                var tm = mainWindow.control.TeethContainer.Children.OfType<TeethListItem>().First().OriginalVisualModel3D.Model;
+                if (tm.UnitType == global::Modeling.Model.UnitTypes.Inch)
                 {
                     path += modelName + GalronexStrings.In;
                 }
@@ -546,7 +601,7 @@ namespace DalreMex
 
             var teeth =
                    AllVisuals.OfType<ToothGalronexVisual3D>()
-                       .Where(item => item.Stage == ModelStatus.Section || item.OriginalGeometry == null || item.Tag == null)
+                       .Where(item => item.StripStage == ModelStatus.Section || item.OriginalGeometry == null || item.TagVisual == null)
                        .ToList();
 
 
@@ -601,7 +656,7 @@ namespace DalreMex
 
 
 
-            await uploadToDone(fileToLoad, uploadToServer);
+            await uploadToDone(fileToLoad ? path + GalronexStrings.Extension : null, uploadToServer);
             if (File.Exists(path + GalronexStrings.BakExtension))
                 File.Move(path + GalronexStrings.BakExtension, path + GalronexStrings.Extension);
 
@@ -616,6 +671,80 @@ namespace DalreMex
             ocaAgent.GetModuleViewer(true, ocaAgent.GetModuleFromAlb(path + GalronexStrings.Extension));
 
             await OcaAgentUpload(path, ocaAgent, toForceAligner);
+        }
+
+        /// <summary>
+        /// Writes the teeth as an ALB case (path + extension), the JSON that LoadAlbModels reads back;
+        /// transformed writes each tooth where it stands now instead of where it was loaded.
+        /// </summary>
+        public void SaveAlb(string path, string modelName, List<ToothGalronexVisual3D> teeth, bool transformed)
+        {
+            var galronexCase = new ALB.GalronexCase { CaseId = mainWindow.caseid, Files = new List<ALB.AlbFile>() };
+            foreach (var tooth in teeth)
+            {
+                var mesh = tooth.Geometry;
+                galronexCase.Files.Add(new ALB.AlbFile
+                {
+                    Index = tooth.Index,
+                    ObjectId = tooth.ObjectId,
+                    MyObject = tooth.MyBracket?.ObjectId,
+                    ParentTheModel = new TheModel
+                    {
+                        Name = modelName,
+                        Arch = tooth.ParentTheModel.Arch,
+                        ModelType = tooth.ParentTheModel.ModelType,
+                        Section = tooth.ParentTheModel.Section,
+                        Version = tooth.ParentTheModel.Version
+                    },
+                    Geometry = new MainWindow.GalronexGeometry
+                    {
+                        Positions = transformed ? new Point3DCollection(mesh.Positions.Select(p => tooth.FinalTransform3D.Transform(p))) : mesh.Positions,
+                        Normals = mesh.Normals,
+                        Triangles = mesh.TriangleIndices
+                    }
+                });
+            }
+            File.WriteAllText(path + GalronexStrings.Extension, JsonConvert.SerializeObject(galronexCase));
+        }
+
+        /// <summary>
+        /// Marks in a saved ALB case the teeth that carry an attachment fixed from the first stage: their file gets the attachment's catalog file.
+        /// An aligner file of the old text format is left as it is.
+        /// </summary>
+        public void detectFixedAttachmentBA(string albPath)
+        {
+            var text = File.ReadAllText(albPath);
+            if (!text.TrimStart().StartsWith("{"))
+                return;
+
+            var galronexCase = JsonConvert.DeserializeObject<ALB.GalronexCase>(text);
+            foreach (var albFile in galronexCase.Files)
+            {
+                var attachment = VsiList.OfType<AttachmentVsiVisual>().FirstOrDefault(p => p.StartStage == 0 && p.MyTooth.ObjectId == albFile.ObjectId);
+                if (attachment != null)
+                    albFile.CatalogId = attachment.File;
+            }
+            File.WriteAllText(albPath, JsonConvert.SerializeObject(galronexCase));
+        }
+
+        /// <summary>
+        /// Sends the saved ALB case to the cloud; a forced (old-format) aligner file is read again by the OrthoCad agent first.
+        /// </summary>
+        public async Task OcaAgentUpload(string path, OrthoCad_For_Align agent, bool force)
+        {
+            var albPath = path + GalronexStrings.Extension;
+            if (force)
+                agent.GetModuleViewer(true, agent.GetModuleFromAlb(albPath));
+            await cloudHelper.UploadFileToCloud(albPath);
+        }
+
+        /// <summary>
+        /// Uploads an aligner file found for the case to the cloud's "done" folder when it is current enough to be sent.
+        /// </summary>
+        public async Task uploadToDone(string file, bool uploadToServer)
+        {
+            if (file != null && uploadToServer)
+                await cloudHelper.UploadFileToCloud(file, "done");
         }
 
         public double StripTeeth(Stripper stripper, double stripValue, bool minimalStrip)

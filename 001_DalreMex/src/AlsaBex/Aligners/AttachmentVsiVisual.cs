@@ -415,7 +415,7 @@ namespace DalreMex.Aligners
         #endregion
 
 
-        public Transform3D SimulatedPreTreatmenTransform3D(int section)
+        public Transform3D SimulatedPreTreatmenTransform3D(int section = 0)
         {
 
             var tempSection = GalronexViewPort.MainViewModel.ModelStatus.Section;

@@ -14,23 +14,17 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Media3D;
 using DalreMex.Aligners;
-using DalreMex.Cutters;
 using DalreMex.Helpers;
-using DalreMex.Misc;
 using DalreMex.Modeling;
 using TorviLio;
-using DalreMex.Calibrate;
 using System.Runtime.Serialization.Json;
 using DigitalRune.Geometry;
 using HelixToolkit.Wpf;
 using Mindscape.Raygun4Net;
 using Newtonsoft.Json;
-using TrackBall = DalreMex.Modeling.TrackBall;
-using _3DTools;
 using System.ServiceModel.Configuration;
 
 using Color = System.Windows.Media.Color;
-using RootContent = DalreMex.Modeling.RootContent;
 using ThreadingTask = System.Threading.Tasks.Task;
 using LibraryColor = System.Drawing.Color;
 

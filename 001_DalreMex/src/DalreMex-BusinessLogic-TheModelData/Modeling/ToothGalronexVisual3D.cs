@@ -108,7 +108,7 @@ namespace DalreMex.Modeling
                             {
                                 p2.Y -= 100.0;
                             }
-                            var ss = modelVisual3D.FindRayHitsFast(p2, opositArchRayVector, this).ToList();
+                            var ss = modelVisual3D.FindRayHitsFast<ModelVisual3D>(p2, opositArchRayVector, this).ToList();
                             hitResult = 
                            ss.OrderBy((Viewport3DHelper.HitResult p1) => Math.Abs(p1.Distance)).FirstOrDefault();
                             dictionary[p] = hitResult;
@@ -184,7 +184,7 @@ namespace DalreMex.Modeling
             {
                  SimulatePost();
                 if (FinalTransform3D != null)
-                LastRevision.Children.Add(FinalTransform3D.Inverse);
+                LastRevision.Children.Add((Transform3D)FinalTransform3D.Inverse);
                 SimulatePre();
             }
             Transform = FinalTransform3D;
@@ -229,13 +229,13 @@ namespace DalreMex.Modeling
             if (this.MainWindow.ReviseSetupControl.MoveToothAlongTheArchWire.IsChecked == true
                         && e.TransformationOption == TransformationOption.Distal)
             {
-                Scroll(-100, ByMilimeters: false);
+                Scroll(-100, false);
             }
             else
                 if (this.MainWindow.ReviseSetupControl.MoveToothAlongTheArchWire.IsChecked == true
                       && e.TransformationOption == TransformationOption.Mesial)
                 {
-                    Scroll(100, ByMilimeters: false); ;
+                    Scroll(100, false); ;
                 }
                 else
                 {
@@ -652,7 +652,7 @@ namespace DalreMex.Modeling
 
                 var tempVisual3Ds = MainViewModel.AllToothVisual3Ds.Where(p => Equals(CenterPoint, p.CenterPoint)).ToList();
 
-                var adjacentVisual3Ds = new List<ToothGalronexVisual3D>();
+                var adjacentVisual3Ds = new List<GalronexVisual3D>();
 
                 foreach (ToothGalronexVisual3D visual3d in tempVisual3Ds)
                 {

@@ -4,7 +4,7 @@ using System.Windows;
 using System.Windows.Media;
 using DalreMex.Extensions;
 using HelixToolkit.Wpf;
-using TheModel;
+using static DalreMex.TheModel;
 using System.Windows.Media.Media3D;
 using DalreMex.Modeling;
 using Point3DCollection = System.Windows.Media.Media3D.Point3DCollection;

@@ -1,4 +1,7 @@
+using System.Collections.Generic;
 using System.Collections.Specialized;
+using System.Windows.Media.Media3D;
+using DalreMex.Modeling;
 using HelixToolkit.Wpf;
 
 namespace DalreMex.Aligners
@@ -73,6 +76,42 @@ namespace DalreMex.Aligners
         }
 
         public IMirrorable GalronexVisual3D { get; set; }
+
+        /// <summary>
+        /// Names of the source's child visuals that are not shown in the clone.
+        /// </summary>
+        public List<string> IgnoredNames
+        {
+            get { return _ignoredNames; }
+            set
+            {
+                _ignoredNames = value;
+                RemoveIgnored(Source, this);
+            }
+        }
+
+        private List<string> _ignoredNames = new List<string>();
+
+        protected override void OnSourceChanged()
+        {
+            base.OnSourceChanged();
+            RemoveIgnored(Source, this);
+        }
+
+        private void RemoveIgnored(Visual3D source, Visual3D clone)
+        {
+            var sourceChildren = (source as ModelVisual3D)?.Children;
+            var cloneChildren = (clone as ModelVisual3D)?.Children;
+            if (sourceChildren == null || cloneChildren == null || sourceChildren.Count != cloneChildren.Count)
+                return;
+            for (var i = sourceChildren.Count - 1; i >= 0; i--)
+            {
+                if (IgnoredNames.Contains(AttachedProperties.GetName(sourceChildren[i])))
+                    cloneChildren.RemoveAt(i);
+                else
+                    RemoveIgnored(sourceChildren[i], cloneChildren[i]);
+            }
+        }
 
         public void Dispose()
         {

@@ -5,7 +5,6 @@ using System.IO;
 using System.Windows.Media.Media3D;
 using DalreMex.Extensions;
 using DalreMex.Modeling;
-using RP.Math;
 
 namespace DalreMex.Modifications
 {
@@ -31,8 +30,7 @@ namespace DalreMex.Modifications
                 AxisVector.Normalize();
 
                 BaseAxisVector = BasePoint1 - BasePoint2;
-                var bvx = new Vector3(BaseAxisVector.X, BaseAxisVector.Y, BaseAxisVector.Z).Normalize();
-                BaseAxisVector = new Vector3D(bvx.X, bvx.Y, bvx.Z);
+                BaseAxisVector /= BaseAxisVector.Length;
 
                 BasePointCenter = Point3D.Subtract(BasePoint1, (BasePoint1 - BasePoint3)/2);
                 

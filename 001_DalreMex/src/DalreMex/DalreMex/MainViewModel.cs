@@ -1,6 +1,4 @@
 #region Using Directives
-using TorviLio.Extensions;
-using TorviLio.LoadingHelpers;
 using DalreMex.Aligners;
 using DalreMex.Extensions;
 using DalreMex.Modeling;
@@ -9,8 +7,6 @@ using FontAwesome.WPF;
 using HelixToolkit.Wpf;
 using Microsoft.WindowsAzure.Storage.Blob;
 using Newtonsoft.Json;
-using RP.ThreeD.Math;
-using RP.ThreeD.StructureMath;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -18,7 +14,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Media3D;
-using TheModel;
 using IO = System.IO.File;
 using Point3D = System.Windows.Media.Media3D.Point3D;
 #endregion
@@ -260,6 +255,144 @@ namespace DalreMex
                 
             return modelT;
         }
+
+        /// <summary>
+        /// The arch's print model to export: in the model's own axes (axisMode) or placed as on screen.
+        /// </summary>
+        public ModelVisual3D GetPrintModel(bool axisMode, TheModel.Arches arch)
+        {
+            var model = new ModelVisual3D();
+            foreach (var print in AllVisuals.OfType<PrintGalronexVisual3D>().Where(p => p.ParentTheModel.Arch == arch))
+            {
+                model.Children.Add(new ModelVisual3D() { Content = print.Content, Transform = axisMode ? Transform3D.Identity : print.FinalTransform3D });
+            }
+            return model;
+        }
+
+        /// <summary>
+        /// The aligners of the case (the stages of the first tooth).
+        /// </summary>
+        public IList<Aligner> AlignerData => AllToothVisual3Ds.FirstOrDefault()?.Aligners.ToList() ?? new List<Aligner>();
+
+        /// <summary>
+        /// Shows the case at the given aligner (its stage is aligner × 100); the stage export calls it off the UI thread.
+        /// </summary>
+        public void UpdateViewModelTo(int aligner)
+        {
+            mainWindow.Dispatcher.Invoke(new Action(() => MoveTo(aligner * 100)));
+        }
+
+        public void UpdateViewModelToFinish()
+        {
+            mainWindow.Dispatcher.Invoke(new Action(() => MoveTo((int)mainWindow.SectionsSlider.Ticks.Max())));
+        }
+
+        public void Report(string text)
+        {
+            mainWindow.Dispatcher.Invoke(new Action(() =>
+            {
+                DownloadingStatus = text;
+                mainWindow.StatusTb.Text = text;
+            }));
+        }
+
+        /// <summary>
+        /// The gingiva (the bases of both arches) as they stand at the current stage.
+        /// </summary>
+        public IEnumerable<ModelVisual3D> GetFinalBones()
+        {
+            return Bases;
+        }
+
+        public void RemoveGingiva()
+        {
+            ShowBase = false;
+        }
+
+        /// <summary>
+        /// The arch wires as drawn now.
+        /// </summary>
+        public ModelVisual3D WireToothModel
+        {
+            get
+            {
+                var model = new ModelVisual3D();
+                foreach (var wire in AllVisuals.OfType<WireGalronexVisual3D>().Where(p => p.Tube != null))
+                {
+                    model.Children.Add(new ModelVisual3D() { Content = wire.Tube.Content, Transform = wire.Tube.Transform });
+                }
+                return model;
+            }
+        }
+
+        /// <summary>
+        /// The arch wires as one mesh, placed as drawn now.
+        /// </summary>
+        public GeometryModel3D BeforeWireToothModel
+        {
+            get
+            {
+                var mesh = new MeshGeometry3D();
+                foreach (var wire in AllVisuals.OfType<WireGalronexVisual3D>().Where(p => p.Tube != null))
+                {
+                    var wireMesh = wire.Tube.Content.ToGeometryModel3D().Geometry.ToMeshGeometry3D();
+                    var offset = mesh.Positions.Count;
+                    foreach (var position in wireMesh.Positions)
+                        mesh.Positions.Add(wire.Tube.Transform.Transform(position));
+                    foreach (var index in wireMesh.TriangleIndices)
+                        mesh.TriangleIndices.Add(offset + index);
+                }
+                return new GeometryModel3D(mesh, Materials.Gold);
+            }
+        }
+
+        /// <summary>
+        /// True when every bracket sits on its wire.
+        /// </summary>
+        public bool WiresAreFixed => Brackets.All(p => p.FixedToWire);
+
+        /// <summary>
+        /// The numbered teeth by their tooth number index.
+        /// </summary>
+        public IDictionary<int, ToothGalronexVisual3D> Teeth => Tooths.GroupBy(p => p.ToothIdIndex).ToDictionary(g => g.Key, g => g.First());
+
+        /// <summary>
+        /// What the stage export writes for one arch: its teeth where they stand now, and each version of its print model.
+        /// </summary>
+        public class ArchExport
+        {
+            public IEnumerable<ModelVisual3D> TreatedPosition { get; set; }
+            public IList<IEnumerable<ModelVisual3D>> POption { get; set; }
+        }
+
+        public ArchExport this[TheModel.Arches arch]
+        {
+            get
+            {
+                return new ArchExport
+                {
+                    TreatedPosition = AllToothVisual3Ds.Where(p => p.ParentTheModel.Arch == arch && !p.Extracted).ToList(),
+                    POption = AllVisuals.OfType<PrintGalronexVisual3D>().Where(p => p.ParentTheModel.Arch == arch)
+                        .GroupBy(p => p.ParentTheModel.Version).OrderBy(g => g.Key)
+                        .Select(g => (IEnumerable<ModelVisual3D>)g.ToList()).ToList()
+                };
+            }
+        }
+
+        private bool _showPrintModel;
+
+        public bool ShowPrintModel
+        {
+            get { return _showPrintModel; }
+            set
+            {
+                _showPrintModel = value;
+                foreach (var print in AllVisuals.OfType<PrintGalronexVisual3D>())
+                {
+                    print.Show();
+                }
+            }
+        }
         
 
         public ModelVisual3D GetTag(string text, string font, double tubeDiameter, float fontSize)
@@ -311,13 +444,13 @@ namespace DalreMex
                 }
                 var alnerNumber = AllVisuals.OfType<ToothGalronexVisual3D>().First(p => p.ParentTheModel.Arch == thebase.ParentTheModel.Arch).GetAlignerNumber(ModelStatus.Section);
 
-                var txt = (thebase.ParentTheModel.Arch == Arches.Upper ? "U " : "L ") + mainWindow.caseid + (mainWindow.Aligner ? "-" + alnerNumber : "");
+                var txt = (thebase.ParentTheModel.Arch == TheModel.Arches.Upper ? "U " : "L ") + mainWindow.caseid + (mainWindow.Aligner ? "-" + alnerNumber : "");
                 txt = txt.Replace("U 20", "U ").Replace("L 20", "L ");
                 var textModel = GetTag(txt, "Gadugi", 1, 4);
                 textModel.SetName("TAG UPPER");
-                var offsetY = thebase.ParentTheModel.Arch == Arches.Upper ? thebase.CutPoint.Value.Y - 2 : thebase.CutPoint.Value.Y + 2;
+                var offsetY = thebase.ParentTheModel.Arch == TheModel.Arches.Upper ? thebase.CutPoint.Value.Y - 2 : thebase.CutPoint.Value.Y + 2;
                 textModel.Transform = new TranslateTransform3D(-30, offsetY, 0);
-                if (thebase.ParentTheModel.Arch == Arches.Lower)
+                if (thebase.ParentTheModel.Arch == TheModel.Arches.Lower)
                 {
                     textModel.Transform = Transform3DHelper.CombineTransform(textModel.Transform, new RotateTransform3D(new AxisAngleRotation3D(new Vector3D(0,0,1),180), textModel.FindBounds(Transform3D.Identity).GetCenter()));
                     textModel.SetName("TAG LOWER");

@@ -14,18 +14,14 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Media.Media3D;
-using BatchProcess;
 using HelixToolkit.Wpf;
 using Microsoft.Win32;
 using Microsoft.WindowsAzure.Storage.Blob;
-using RPMath;
 using System.Diagnostics;
 using DalreMex.Extensions;
 using DalreMex.Helpers;
-using DalreMex.Model;
 using DalreMex.Modeling;
 using DalreMex.Tools;
-using DalreMex.View;
 using Color = System.Windows.Media.Color;
 using Point = System.Windows.Point;
 
@@ -377,7 +373,7 @@ namespace DalreMex
                                 archJson.BaseCenters = MainViewModel.Bases.Where(d => d.IsActive)
                                     .Select(p => new BaseJson()
                                     {
-                                        UniqueId = p.ToothUniqueId,
+                                        UniqueId = p.ObjectId,
                                         CenterPoints = p.Center
                                     }).ToList();
 
@@ -450,7 +446,7 @@ namespace DalreMex
             }
         }
 
-        private void CalculateGum(object sender, RoutedEventArgs e)
+        public void CalculateGum(object sender, RoutedEventArgs e)
         {
             if (MainViewModel.AllVisuals.OfType<ToothGalronexVisual3D>().Any(p => p.ToothIdIndex == -1 || p.AxisToothVisual == null))
             {

@@ -7,7 +7,6 @@ using System.Windows.Media.Media3D;
 using DalreMex.Extensions;
 using DalreMex.Modeling;
 using DalreMex.Modifications;
-using DalreMex.ViewModels;
 using HelixToolkit.Wpf;
 
 namespace DalreMex.Helpers

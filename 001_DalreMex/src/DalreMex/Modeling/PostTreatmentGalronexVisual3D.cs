@@ -1,9 +1,5 @@
-using Accord;
 using DalreMex.Helpers;
-using DalreMex.Interaction;
-using DalreMex.IO.GALRONEX;
 using DalreMex.Modeling;
-using DalreMex.View;
 
 using HelixToolkit.Wpf;
 

@@ -1,10 +1,6 @@
-using Accord;
 using DalreMex.Extensions;
 using DalreMex.Helpers;
-using DalreMex.Interaction;
-using DalreMex.IO.GALRONEX;
 using DalreMex.Modeling;
-using DalreMex.View;
 
 using HelixToolkit.Wpf;
 

@@ -1,5 +1,4 @@
 using DalreMex.Extensions;
-using DalreMex.View;
 using System.Windows.Media.Media3D;
 
 namespace DalreMex.Modeling

@@ -1,22 +1,16 @@
 using HelixToolkit.Wpf;
-using DalreMex.Loading;
 using DalreMex.Extensions;
 using DalreMex.Helpers;
 using System;
 using System.Collections.Generic;
 using System.Windows.Media;
 using System.Windows.Media.Media3D;
-using MoreLinq;
-using DalreMex.Windows;
 using System.Windows.Controls;
 using System.Windows;
-using rp.math;
 using DigitalRune.Geometry.Shapes;
-using DalreMex.Modules;
 using DigitalRune.Mathematics.Algebra;
 using TorviLio;
 using DigitalRune.Geometry;
-using DalreMex.Manipulators;
 using Vector3D = System.Windows.Media.Media3D.Vector3D;
 
 namespace DalreMex.Modeling
@@ -179,7 +173,7 @@ namespace DalreMex.Modeling
 
             MyBracket.Transform = HelixToolkit.Wpf.Transform3DHelper.CombineTransform(MyBracket.FinalTransform3D, newTransform);
 
-            MyBracket.MyTooth.AddRevision(revision.Inverse);
+            MyBracket.MyTooth.AddRevision((Transform3D)revision.Inverse);
             MyBracket.AddBracketRevision();
 
             MyBracket.Transform = MyBracket.FinalTransform3D;
@@ -241,7 +235,7 @@ namespace DalreMex.Modeling
             {
                 MyBracket.Transform = HelixToolkit.Wpf.Transform3DHelper.CombineTransform(MyBracket.FinalTransform3D, negativeRotXform);
 
-                MyBracket.MyTooth.AddRevision(negativeToothRotXform.Inverse);
+                MyBracket.MyTooth.AddRevision((Transform3D)negativeToothRotXform.Inverse);
                 MyBracket.AddBracketRevision();
 
                 MyBracket.Transform = MyBracket.FinalTransform3D;
@@ -254,7 +248,7 @@ namespace DalreMex.Modeling
             {
                 MyBracket.Transform = HelixToolkit.Wpf.Transform3DHelper.CombineTransform(MyBracket.FinalTransform3D, rotXform);
 
-                MyBracket.MyTooth.AddRevision(toothRotXform.Inverse);
+                MyBracket.MyTooth.AddRevision((Transform3D)toothRotXform.Inverse);
                 MyBracket.AddBracketRevision();
 
                 MyBracket.Transform = MyBracket.FinalTransform3D;
@@ -303,7 +297,7 @@ namespace DalreMex.Modeling
             {
                 MyBracket.Transform = HelixToolkit.Wpf.Transform3DHelper.CombineTransform(MyBracket.FinalTransform3D, negativeRotXform);
 
-                MyBracket.MyTooth.AddRevision(negativeToothRotXform.Inverse);
+                MyBracket.MyTooth.AddRevision((Transform3D)negativeToothRotXform.Inverse);
                 MyBracket.AddBracketRevision();
 
                 MyBracket.Transform = MyBracket.FinalTransform3D;
@@ -316,7 +310,7 @@ namespace DalreMex.Modeling
             {
                 MyBracket.Transform = HelixToolkit.Wpf.Transform3DHelper.CombineTransform(MyBracket.FinalTransform3D, rotXform);
 
-                MyBracket.MyTooth.AddRevision(toothRotXform.Inverse);
+                MyBracket.MyTooth.AddRevision((Transform3D)toothRotXform.Inverse);
                 MyBracket.AddBracketRevision();
 
                 MyBracket.Transform = MyBracket.FinalTransform3D;

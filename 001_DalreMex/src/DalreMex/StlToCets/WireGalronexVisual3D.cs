@@ -155,9 +155,9 @@ namespace DalreMex.Modeling
 				}
 			}
 			else
-				foreach (var manipulator in Manipulators)
+				foreach (var wireManipulator in Manipulators)
 				{
-					group.Children.Add(manipulator.Content.ToGeometryModel3D());
+					group.Children.Add(wireManipulator.Content.ToGeometryModel3D());
 				}
 
 			var site = new Point3D(group.Bounds.Location.X - 20, group.Bounds.Location.Y + group.Bounds.SizeY / 2,

@@ -12,11 +12,8 @@ using System.Globalization;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using System.Windows.Threading;
-using DalreMex.Exceptions;
 using Newtonsoft.Json;
 using DigitalRune.Mathematics;
-using DalreMex.Exporters;
-using DalreMex.Printer;
 
 namespace DalreMex.Extensions
 {
@@ -71,7 +68,7 @@ namespace DalreMex.Extensions
         }
 
         #region PARTE 1: Algoritmo basado en TreeJs.
-        public static bool MatrixEquals(Matrix3D matrix3D, Matrix3D compareToMatrix3D, double tolerance)
+        public static bool MatrixEquals(this Matrix3D matrix3D, Matrix3D compareToMatrix3D, double tolerance = 0.01)
         {
             if (matrix3D.Equals(compareToMatrix3D))
                 return true;
@@ -232,7 +229,7 @@ namespace DalreMex.Extensions
             return pTransform3D;
         }
 
-        public static Transform3D GetTransform3D2(List<Point3D> source, List<Point3D> destination)
+        public static Transform3D GetTransform3D2(this List<Point3D> source, List<Point3D> destination)
         {
             Transform3D pTransform3D = new TranslateTransform3D(destination[0] - source[0]);
             var angleBetween = Vector3D.AngleBetween(source[1].Transform(pTransform3D) - source[0].Transform(pTransform3D), destination[1] - source[0].Transform(pTransform3D));
@@ -333,12 +330,12 @@ namespace DalreMex.Extensions
             return transform3D.Transform(point3D);
         }
 
-        public static Point3D GetCenterPoint3D(Point3D p1, Point3D p2)
+        public static Point3D GetCenterPoint3D(this Point3D p1, Point3D p2)
         {
             return new Point3D((p1.X + p2.X) / 2, (p1.Y + p2.Y) / 2, (p1.Z + p2.Z) / 2);
         }
 
-        public static Point3D GetMidPoint3D(Point3D p1, Point3D p2)
+        public static Point3D GetMidPoint3D(this Point3D p1, Point3D p2)
         {
             return new Point3D((p1.X + p2.X) / 2, (p1.Y + p2.Y) / 2, (p1.Z + p2.Z) / 2);
         }
@@ -471,7 +468,7 @@ namespace DalreMex.Extensions
             return default(Point3D);
         }
 
-        public static Viewport3DHelper.HitResult GetNearestHitPoint(Visual3D sceneVisual3D, Visual3D hitVisual3D, Point3D originPoint3D, Point3D vectorpoint1, Point3D vectorpoint2)
+        public static Viewport3DHelper.HitResult GetNearestHitPoint(this Visual3D sceneVisual3D, Visual3D hitVisual3D, Point3D originPoint3D, Point3D vectorpoint1, Point3D vectorpoint2)
         {
             return GetHitPoints(sceneVisual3D, hitVisual3D, originPoint3D, vectorpoint1, vectorpoint2).OrderBy(p => p.Distance).FirstOrDefault();
         }
@@ -619,6 +616,14 @@ namespace DalreMex.Extensions
 
                 return visual.Transform;
             }
+        }
+
+        /// <summary>
+        /// The wire point nearest to the given point, the point itself left out.
+        /// </summary>
+        public static ArchWirePointJson ClosestBy(this IEnumerable<ArchWirePointJson> points, Point3D point)
+        {
+            return points.Where(p => p.Point3D != point).OrderBy(p => p.Point3D.DistanceTo(point)).FirstOrDefault();
         }
     }
 }

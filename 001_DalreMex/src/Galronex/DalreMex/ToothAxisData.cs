@@ -22,5 +22,13 @@ namespace DalreMex
 
         public bool Extracted { get; set; }
 
+        public string ToothNumber { get; set; }
+        public string BracketType { get; set; }
+        public List<ToothAxisLandMark> Landmarks { get; set; }
+
+        // Fields: the callers set these matrices element by element.
+        public Matrix3D DistinctPointsMatrix;
+        public Matrix3D VpfToothTransform;
+
     }
 }

@@ -20,13 +20,12 @@ using DalreMex.Extensions;
 using DalreMex.Helpers;
 using DalreMex.Modeling;
 using DalreMex.Modifications;
-using AssemblyExtensions;
 using GalronexApiClient;
 using TorviLio;
 using DigitalRune.Geometry.Collisions;
 using HelixToolkit.Wpf;
 using Ionic.Zip;
-using ParallelExecutionHelper;
+using MaterialDesignThemes.Wpf;
 using Buffer = System.Buffer;
 using DigitalRune.Geometry;
 
@@ -93,7 +92,7 @@ namespace DalreMex {
             }
         }
 
-        private async void SaveAlb_OnClick(object sender, RoutedEventArgs e) {
+        public async void SaveAlb_OnClick(object sender, RoutedEventArgs e) {
 
         }
 
@@ -391,7 +390,7 @@ namespace DalreMex {
             MainViewModel.Update();
         }
 
-        private async void ExportAlignersBn_Click(object sender, RoutedEventArgs e)
+        public async void ExportAlignersBn_Click(object sender, RoutedEventArgs e)
         {
             if (DataApi.IsCaseSaved()==false) {
                 MessageBox.Show("Please Save Your Case First");
@@ -459,7 +458,7 @@ namespace DalreMex {
 
                     Task.Run(() => {
                         Thread.Sleep(1000);
-                        Dispatcher.CurrentDispatcher.Invoke(() => {
+                        Dispatcher.Invoke(() => {
                             new Actopus("Orders placed");
                         });
 
@@ -470,7 +469,7 @@ namespace DalreMex {
 
 
             AlignerPanel.Visibility = Visibility.Visible;
-            if (TorviLio.Settings.Default.PdfReport) {
+            if (Properties.Settings.Default.PdfReport) {
 
                    var result = await VersionReportHelper.CreateReportpng();
                    if (result)
@@ -492,7 +491,7 @@ namespace DalreMex {
             Dispatcher.Invoke(new Action(() =>
             {
                 Cursor = null;
-                MainCanvas.IsEnabled = true;
+                mainCanvas.IsEnabled = true;
             }));
         }
     }

@@ -12,8 +12,6 @@ using System.ServiceModel.Description;
 using Newtonsoft.Json;
 using DalreMex.Modeling;
 using DalreMex.Modifications;
-using DalreMex.Utils.Mindscape.Raygun;
-using DalreMex.ViewModels;
 using DigitalRune.Mathematics;
 using Image = System.Drawing.Image;
 using System.Windows;
@@ -41,7 +39,6 @@ using System.Media;
 
 using Mouse = System.Windows.Input.Mouse;
 using System.Drawing;
-using RaygunErrorMessage = Mindscape.Raygun4Net.RaygunErrorMessage;
 
 namespace DalreMex
 {

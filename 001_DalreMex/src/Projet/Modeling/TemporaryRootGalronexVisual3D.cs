@@ -2,12 +2,6 @@ using DalreMex.Modifications;
 using DalreMex.Extensions;
 using System.Windows.Media.Media3D;
 using System.Windows;
-using Galronex.Geometry;
-using ReferencePoint = DalreMex.Contenu.ReferencePoint;
-using DalreMex.Contenu;
-using DalreMex.Anatomic;
-using RP.Geometry;
-using AL = DalreMex.MultiLanguage.AL;
 
 
 namespace DalreMex.Modeling

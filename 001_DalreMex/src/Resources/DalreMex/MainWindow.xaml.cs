@@ -53,6 +53,11 @@ namespace DalreMex
             this.StatusTb.Text = MainViewModel.DownloadingStatus;
         }
 
+        private void Open5ViewsWindow()
+        {
+            Show5ButtonClick(FiveViewsButton, new RoutedEventArgs());
+        }
+
         private async void Show5ButtonClick(object sender, RoutedEventArgs e)
         {
             MainViewModel.MoveTo(0);

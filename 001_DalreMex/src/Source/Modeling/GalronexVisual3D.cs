@@ -12,9 +12,7 @@ using System.Windows.Media.Media3D;
 using System.Windows.Threading;
 using DalreMex.ALB;
 using DalreMex.Aligners;
-using DalreMex.Editing;
 using DalreMex.Extensions;
-using DalreMex.Finishing;
 using DalreMex.Modifications;
 using TorviLio;
 using DynamicProperty;
@@ -46,7 +44,7 @@ namespace DalreMex.Modeling
 
         public Transform3D ResetTransform3D { get; set; }
 
-        public Transform3D SimulatedPreTreatmenTransform3D(int section)
+        public Transform3D SimulatedPreTreatmenTransform3D(int section = 0)
         {
             var a = SimulatePostMode;
 
@@ -216,6 +214,19 @@ namespace DalreMex.Modeling
         }
 
         public bool OnScreen => GalronexViewPort.GalronexScreenVisuals().Any(p => Equals(p, this));
+
+        public bool Visible => OnScreen;
+
+        /// <summary>
+        /// Paints the visual with the given opacity instead of its arch's.
+        /// </summary>
+        public void Fade(double opacity)
+        {
+            var model = Content?.ToGeometryModel3D();
+            if (model == null) return;
+            model.Material = MaterialHelper.CreateMaterial(Color, opacity);
+            model.BackMaterial = model.Material;
+        }
 
 
         protected virtual void SingleObject_Checked(object sender, RoutedEventArgs e)
@@ -407,6 +418,20 @@ namespace DalreMex.Modeling
 
         public virtual Transform3D FinalTransform3D => Transform3DHelper.CombineTransform(new MatrixTransform3D(),
                                                                                           LastRevision);
+
+        #region ISelectable
+
+        void ISelectable.SingleObject_Checked(object sender, RoutedEventArgs e)
+        {
+            SingleObject_Checked(sender, e);
+        }
+
+        void ISelectable.SingleObject_Unchecked(object sender, RoutedEventArgs e)
+        {
+            SingleObject_Unchecked(sender, e);
+        }
+
+        #endregion ISelectable
 
         #region IPaintable
 
@@ -925,7 +950,7 @@ namespace DalreMex.Modeling
         public event EventHandler<TransformEventArgs> Transformed;
 
 
-        public virtual void OnTransformed(Enums.Direction dir, TransformType transformType,
+        public virtual void OnTransformed(Direction dir, TransformType transformType,
                                           TransformationOption transformationOption, TheModel.ModelTypes modelType)
         {
             EventHandler<TransformEventArgs> handler = Transformed;

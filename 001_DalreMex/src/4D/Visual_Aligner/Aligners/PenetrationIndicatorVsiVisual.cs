@@ -61,14 +61,14 @@ namespace DalreMex.Aligners
             }    
 
             
-            if (MyTooth.MyAligners2.KeyExist(MyTooth.MainViewModel.ModelStatus.Section) && MyTooth.MyAligners2[MyTooth.MainViewModel.ModelStatus.Section].IsSetup)
+            if (MyTooth.Aligners.ContainsKey(MyTooth.MainViewModel.ModelStatus.Section) && MyTooth.Aligners[MyTooth.MainViewModel.ModelStatus.Section].IsSetup)
             {
                 var text = "";
                 var miniddlePoint = new Point3D();
                 double Penetration = 0;
                 var minAligner = 90000;
                 ToothPenetrationData smallerPenetration = null;
-                foreach (var aligner in MyTooth.MyAligners2.Keys.Where(p => p <= MyTooth.MainViewModel.ModelStatus.Section)
+                foreach (var aligner in MyTooth.Aligners.Keys.Where(p => p <= MyTooth.MainViewModel.ModelStatus.Section)
                     .OrderBy(p => p))
                 {
                     var m = MyTooth.GetAlignerNumber(aligner);

@@ -28,6 +28,10 @@ namespace DalreMex
         WireTorquePlus,
         WireTorqueMinus,
         WireBracketDistal,
-        WireBracketMesial
+        WireBracketMesial,
+        UP = Mesial,
+        DOWN = Distal,
+        LEFT = Extrude,
+        RIGHT = Intrude
     }
 }

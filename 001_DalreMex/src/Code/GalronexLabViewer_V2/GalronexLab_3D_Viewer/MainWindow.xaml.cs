@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using System.ServiceModel;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -12,14 +13,13 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Media.Media3D;
 using System.Windows.Threading;
-using DalreMex.Annotate;
 using DalreMex.CustomUIs;
 using DalreMex.Helpers;
 using DalreMex.Tools;
-using DalreMex.ViewModels;
 using Ionic.Zip;
 using Newtonsoft.Json;
 using Size = System.Windows.Size;
+using TemplateService = LanbeZa.TemplateService;
 
 namespace DalreMex {
     /// <summary>
@@ -41,6 +41,7 @@ namespace DalreMex {
 
         internal bool exportVideo = false;
         readonly TorviLio.GalronexLog _logger = TorviLio.GalronexLog.Instance;
+        public static readonly SemaphoreSlim ToothSpinLock = new SemaphoreSlim(1, 1);
         public Brush TickNormalForeground { get; set; } = Brushes.White;
 
         public Brush TickAccentForeground { get; set; } = Brushes.Orange;
@@ -677,7 +678,7 @@ namespace DalreMex {
                 var client = new TemplateService.TemplateServiceClient();
 
                 ApprovePanel1.mainWin = this;
-                _canBeApprovecd = client.CanBeApproved(caseid, "SERVICE_KEY_PLACEHOLDER");
+                _canBeApprovecd = client.CanBeApproved(caseid, "SERVICE_KEY_PLACEHOLDER").ToList();
                 string companyNotes = client.GetCaseCompanyNotes(caseid, "SERVICE_KEY_PLACEHOLDER");
                 if (!string.IsNullOrEmpty(companyNotes)) {
                     LabNotesWn.Notes = companyNotes;

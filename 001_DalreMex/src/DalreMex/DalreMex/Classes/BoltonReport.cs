@@ -1,6 +1,5 @@
 using DalreMex.Extensions;
 using DalreMex.Modeling;
-using TorviLio.TreatmentPlan.DataContracts;
 using DigitalRune.Mathematics.Algebra;
 using HelixToolkit.Wpf;
 using System;

@@ -22,6 +22,14 @@ namespace DalreMex
 
         public TheModel ParentTheModel { get; set; }
 
+        public string Arch { get; set; }
+
+        public string ToothNumber { get; set; }
+
+        public string BracketType { get; set; }
+
+        public Matrix3D? ToothToothMatrix { get; set; }
+
         public Boolean ExistInTemp()
         {
             if (File.Exists(FilePath)) return true;

@@ -13,15 +13,14 @@ using System.IO.Compression;
 using System.Net.Http;
 using DalreMex.CaseService;
 using DalreMex.Extensions;
-using DalreMex.Functions;
 using DalreMex.Models;
-using DalreMex.Models.Shortcuts;
 using DalreMex.Modeling;
 using TorviLio;
 using DynamicProperty;
 using HelixToolkit.Wpf;
 using Modeling;
 using Newtonsoft.Json;
+using Omu.ValueInjecter;
 
 namespace DalreMex
 {
@@ -191,6 +190,11 @@ namespace DalreMex
 
         public int TotalSections { get; set; }
 
+        /// <summary>
+        /// How far the current stage is along the treatment, from 0 (pre treatment) to 1 (the last stage).
+        /// </summary>
+        public double CurrentMovementPercent => mainWindow.SectionsSlider.Maximum > 0 ? ModelStatus.Section / mainWindow.SectionsSlider.Maximum : 0;
+
         public ToothGalronexVisual3D GetToothByGeometry(ToothAxisData data)
         {
             var tooth = AllVisuals.OfType<ToothGalronexVisual3D>().FirstOrDefault(p => p.ParentTheModel.Arch.ToString() == data.Arch && p.TotalPoints == data.TotalPoints && p.DistinctPoints == data.DistinctPoints);
@@ -200,9 +204,9 @@ namespace DalreMex
         public async Task<List<BracketPositionData>> ReadBracketPositions()
         {
             var bracketPositions2 = new List<BracketPositionData>();
-            if (FileList.Transformations != null)
+            if (Transformations != null)
             {
-                var toothAxis = FileList.Transformations.Properties.Where(p => p.Key.StartsWith("ToothAxisOrientation"));
+                var toothAxis = Transformations.ExtendedProperties.Properties.Where(p => p.Key.StartsWith("ToothAxisOrientation"));
                 foreach (var item in toothAxis)
                 {
                     var bracketPositionData = new BracketPositionData();
@@ -258,7 +262,7 @@ namespace DalreMex
         public async void LoadToothAxis()
         {
             var tootAxisData2 = new List<ToothAxisData>();
-            foreach (var item in FileList.Transformations.Properties.Where(p => p.Key.StartsWith("ToothAxisOrientation")))
+            foreach (var item in Transformations.ExtendedProperties.Properties.Where(p => p.Key.StartsWith("ToothAxisOrientation")))
             {
                 var toothAxisData = new ToothAxisData();
                 toothAxisData.InjectFrom(item);
@@ -395,6 +399,11 @@ namespace DalreMex
         public bool LoadRevisions()
         {
             var caseServiceClient = new CaseServiceClient();
+            foreach (var extras in caseServiceClient.ReadCaseExtras(mainWindow.caseid, "Transformations"))
+            {
+                TransformationId = extras.Key;
+                Transformations = new SmartProperty { Properties = extras.Value }["Transformations"];
+            }
 
             return true;
 

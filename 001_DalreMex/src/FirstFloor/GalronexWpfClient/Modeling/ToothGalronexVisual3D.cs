@@ -1,14 +1,8 @@
 using DalreMex.Aligners;
-using DalreMex.Classes;
-using DalreMex.Enums;
-using DalreMex.EventArguments;
 using DalreMex.Extensions;
 using DalreMex.Helpers;
-using DalreMex.Interfaces;
 using HelixToolkit.Wpf;
 using Newtonsoft.Json;
-using RP.Math;
-using RP.Math.Geometry;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -16,7 +10,7 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Media3D;
-using ThreeDTool;
+using System.Threading.Tasks;
 
 namespace DalreMex.Modeling
 {

@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Media3D;
@@ -160,7 +161,7 @@ namespace DalreMex.Modeling
             sr.Dispose();
             MainWindow.control.ShowBaseCb.IsChecked = true;
             MainWindow.control.ShowBaseCb.Visibility = Visibility.Visible;
-            MainViewModel.MoveTo(setup:true);
+            MainViewModel.MoveTo((int)MainWindow.SectionsSlider.Ticks.Max());
 
         }
 
@@ -602,7 +603,7 @@ namespace DalreMex.Modeling
             tag.Transform = Transform3DHelper.CombineTransform(tag.Transform, mt);
         }
 
-        public void CutBase(Point3D? cutPoint)
+        public void CutBase(Point3D? cutPoint = null)
         {
             if (!RestoreGum())
             {
@@ -642,6 +643,11 @@ namespace DalreMex.Modeling
         }
 
         public int LastCut { get; set; }
+
+        /// <summary>
+        /// A base whose arch is shown; its centre goes into the arch export.
+        /// </summary>
+        public bool IsActive => ShouldBeOnScreen;
         public Point3D? CutPoint { get; set; }
 
         public ModelVisual3D TagVisual { get; set; }

@@ -5,6 +5,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using HelixToolkit.Wpf;
 using System.Windows.Threading;
+using TemplateService = LanbeZa.TemplateService;
 
 namespace DalreMex
 {

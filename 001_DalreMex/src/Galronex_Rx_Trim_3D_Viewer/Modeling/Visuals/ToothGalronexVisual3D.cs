@@ -9,12 +9,6 @@ using DalreMex.Aligners;
 using DalreMex.Annotations;
 using DalreMex.Extensions;
 using DalreMex.Helpers;
-using DalreMex.Modeling.GalronexLab;
-using DalreMex.Modeling.Visuals3D;
-using DalreMex.ViewModels;
-using DalreMex.Clouding;
-using DalreMex.Windows;
-using DalreMex.Workers;
 using TorviLio;
 using HelixToolkit.Wpf;
 

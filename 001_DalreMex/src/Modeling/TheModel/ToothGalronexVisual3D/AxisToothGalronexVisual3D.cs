@@ -28,6 +28,23 @@ namespace DalreMex.Modeling
 
         public Point3D CenterPoint { get; set; }
 
+        /// <summary>
+        /// Keeps the axis as it is: the selected tooth is not exported again.
+        /// </summary>
+        public bool KeepUp { get; set; }
+
+        public int ToothNumber => int.Parse(MyTooth.ToothId[2].ToString());
+
+        /// <summary>
+        /// The axis model where it is shown.
+        /// </summary>
+        public Model3D GetModel3D()
+        {
+            var model = Content.Clone();
+            model.Transform = Transform3DHelper.CombineTransform(Content.Transform, FinalTransform3D);
+            return model;
+        }
+
         #region Axis Directions
 
         /// <summary>

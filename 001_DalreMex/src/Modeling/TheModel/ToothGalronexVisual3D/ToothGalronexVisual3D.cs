@@ -12,7 +12,6 @@ using Newtonsoft.Json;
 using HelixToolkit.Wpf;
 using System.Windows.Controls.Primitives;
 using DalreMex.Modeling;
-using RP.Math;
 using Microsoft.WindowsAzure.Storage;
 using System.Diagnostics.Contracts;
 using Winforms = System.Windows.Forms;
@@ -89,7 +88,7 @@ namespace DalreMex.Modeling
                 {
                     var startRayPoint = transform.Transform(matrix.Transform(p));
 
-                    var hit = visualHelper.FindRayHitsFast(startRayPoint, v3d, this).FirstOrDefault();
+                    var hit = visualHelper.FindRayHitsFast<ModelVisual3D>(startRayPoint, v3d, this).FirstOrDefault();
                     if (hit != null)
                     {
                         hit.InitialPoint = startRayPoint;

@@ -1,7 +1,4 @@
-using Accord;
-using DalreMex.Converters;
 using DalreMex.Extensions;
-using DalreMex.View;
 
 using HelixToolkit.Wpf;
 

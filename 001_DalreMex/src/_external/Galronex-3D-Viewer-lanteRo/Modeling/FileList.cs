@@ -11,6 +11,12 @@ namespace Modeling
 {
     public class Model
     {
+        public enum UnitTypes
+        {
+            Millimeter,
+            Inch
+        }
+
         public GalronexVisual3D Visual3D { get; set; }
         public string Name { get; set; }
     }
@@ -53,7 +59,9 @@ namespace Modeling
                         visualModel = new BracketGalronexVisual3D(index ?? i++, parentTheModel, viewPort, model);
                         break;
                     case TheModel.ModelTypes.Tooth:
-                        visualModel = new ToothGalronexVisual3D(index ?? i++, parentTheModel, viewPort, model);
+                        visualModel = parentTheModel.Arch == TheModel.Arches.Upper ? new UpperToothGalronexVisual3D(index ?? i++, parentTheModel, viewPort, model)
+                            : parentTheModel.Arch == TheModel.Arches.Lower ? new LowerToothGalronexVisual3D(index ?? i++, parentTheModel, viewPort, model)
+                            : new ToothGalronexVisual3D(index ?? i++, parentTheModel, viewPort, model);
                         break;
                     case TheModel.ModelTypes.Jig:
                         visualModel = new JigGalronexVisual3D(index ?? i++, parentTheModel, viewPort, model);

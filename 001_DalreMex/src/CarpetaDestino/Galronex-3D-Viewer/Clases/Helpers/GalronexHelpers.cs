@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using System.Threading.Tasks;
 using System.Windows.Media.Media3D;
 using HelixToolkit.Wpf;
 using System.Windows;
@@ -14,6 +15,13 @@ using Newtonsoft.Json;
 
 namespace DalreMex.Helpers {
     public static class GalronexHelpers {
+        /// <summary>
+        /// The local folder of the given kind for a case: the case files are kept in %TEMP%\AViewer\&lt;caseid&gt;.
+        /// </summary>
+        public static string GetFolderLocation(GalronexFolderTypes type, int caseId) {
+            return System.IO.Path.Combine(System.IO.Path.GetTempPath(), "AViewer", caseId.ToString());
+        }
+
         public static void ZoomExtents(ProjectionCamera camera, Viewport3D viewport, Rect3D bounds, double animationTime = 0, double? size = null) {
             var modelMidPoint = new Vector3D(bounds.SizeX, bounds.SizeY, bounds.SizeZ);
             var center = bounds.Location + modelMidPoint * 0.5;
@@ -30,7 +38,7 @@ namespace DalreMex.Helpers {
             return transform3DGroup;
         }
 
-        public static MeshGeometry3D MeshPlaneCut(MeshGeometry3D meshCut, MeshGeometry3D meshOrig, Plane3D plane) {
+        public static MeshGeometry3D MeshPlaneCut(this MeshGeometry3D meshCut, MeshGeometry3D meshOrig, Plane3D plane) {
             var segments = MeshGeometryHelper.GetContourSegments(meshOrig, plane.Position, plane.Normal).ToList();
             var meshpoints =
                 MeshGeometryHelper.CombineSegments(segments, 1e-6).ToList().OrderByDescending(x => x.Count).FirstOrDefault();
@@ -70,7 +78,7 @@ namespace DalreMex.Helpers {
             return meshbuilder.ToMesh(false);
         }
 
-        public static IEnumerable<Point3D> GetOpenMeshEdges(MeshGeometry3D openMeshGeometry3D) {
+        public static IEnumerable<Point3D> GetOpenMeshEdges(this MeshGeometry3D openMeshGeometry3D) {
             var triangles = new List<ToothGalronexVisual3D.Arista>();
             for (int i = 0; i < openMeshGeometry3D.Positions.Count; i = i + 3) {
                 if (openMeshGeometry3D.Positions.Count - 1 >= i + 2) {

@@ -88,5 +88,8 @@ namespace LanbeZa.TemplateService {
         
         [System.ServiceModel.OperationContractAttribute(Action="urn:TemplateService/GetRxes", ReplyAction="urn:TemplateService/GetRxesResponse")]
         TemplateServiceRXList[] GetRxes(int CaseID, string password);
+        
+        [System.ServiceModel.OperationContractAttribute(Action="urn:TemplateService/GetCaseWorkOrders", ReplyAction="urn:TemplateService/GetCaseWorkOrdersResponse")]
+        TemplateServiceWorkOrderList[] GetCaseWorkOrders(int CaseID, string Password);
     }
 }

@@ -1,0 +1,19 @@
+using System.Windows;
+using Mindscape.Raygun4Net;
+
+namespace DalreMex
+{
+    /// <summary>
+    /// Interaction logic for App.xaml
+    /// </summary>
+    public partial class App : Application
+    {
+        public static RaygunClient _client = new RaygunClient("SERVICE_KEY_PLACEHOLDER");
+
+        private void App_OnStartup(object sender, StartupEventArgs e)
+        {
+            // MainWindow reads the command line (CaseID=..., exportvideo) itself.
+            new MainWindow().Show();
+        }
+    }
+}

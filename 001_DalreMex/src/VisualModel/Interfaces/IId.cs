@@ -1,0 +1,7 @@
+namespace DalreMex
+{
+    public interface IId
+    {
+        string ObjectId { get; set; }
+    }
+}

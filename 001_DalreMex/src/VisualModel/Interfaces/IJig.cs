@@ -1,0 +1,7 @@
+namespace DalreMex
+{
+    public interface IJig
+    {
+        void Show();
+    }
+}

@@ -1,0 +1,7 @@
+namespace DalreMex.Modifications
+{
+    public interface ISaveable
+    {
+        bool Save();
+    }
+}
