@@ -223,6 +223,33 @@ namespace DalreMex
 
         public bool? IsVorticoSmileOn { get; set; }
 
+        /// <summary>
+        /// The window's movement settings, sent as the variables of each orthodontic setup saved.
+        /// </summary>
+        public SetupProperties PropertiesViewModel => new SetupProperties(this);
+
+        public class SetupProperties
+        {
+            private readonly MainWindow _window;
+
+            public SetupProperties(MainWindow window)
+            {
+                _window = window;
+            }
+
+            public Dictionary<string, object> UpdateVariables()
+            {
+                return _window.Dispatcher.Invoke(() => new Dictionary<string, object>
+                {
+                    { "MovementsSpeed", _window.MovementsSpeed },
+                    { "MoveToothWithBracket", _window.ReviseSetupControl.MoveToothWithBracketCb.IsChecked == true },
+                    { "MoveToothOnSurface", _window.ReviseSetupControl.MoveToothOnSurfaceCb.IsChecked == true },
+                    { "MoveToothAlongTheArchWire", _window.ReviseSetupControl.MoveToothAlongTheArchWire.IsChecked == true },
+                    { "OverrideAfterAligners", _window.ReviseSetupControl.OverrideAfterAlignersCb.IsChecked == true }
+                });
+            }
+        }
+
         private void SetLanguageDictionary()
         {
             ResourceDictionary dict = new ResourceDictionary();

@@ -481,7 +481,13 @@ namespace DalreMex
         private StlExporter measureExporter;
 
         /// <summary>
-        /// The second view port the export reports to; the window shows none, so it stays null.
+        /// The aligners of each tooth, by the tooth's index.
+        /// </summary>
+        private IDictionary<int, AlignersLinkedList> AlignersList =>
+            MainViewModel.Teeth.Where(p => p.Value.Aligners != null).ToDictionary(p => p.Key, p => p.Value.Aligners);
+
+        /// <summary>
+        /// The second view port the export reports to; this window has none.
         /// </summary>
         internal GalronexViewPort ViewPort2;
 

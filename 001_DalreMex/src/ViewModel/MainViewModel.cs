@@ -308,7 +308,7 @@ namespace DalreMex
         }
 
         /// <summary>
-        /// Every step-th point of both arch wires and each arch plane's point; refresh redraws the wires first.
+        /// Every step-th point of both arch wires and each arch plane's point (null where an arch has no wire); refresh redraws the wires first.
         /// </summary>
         public async Task<CloudResult> FindWirePoints(bool refresh, int step)
         {
@@ -318,10 +318,12 @@ namespace DalreMex
                     wire.RefreshWire();
             }
 
+            var upper = GetArchWirePoints(TheModel.Arches.Upper, null, step);
+            var lower = GetArchWirePoints(TheModel.Arches.Lower, null, step);
             return new CloudResult
             {
-                ArchWirePoint = GetArchWirePoints(TheModel.Arches.Upper, null, step),
-                ArchWirePointLower = GetArchWirePoints(TheModel.Arches.Lower, null, step),
+                ArchWirePoint = upper.Count > 0 ? upper : null,
+                ArchWirePointLower = lower.Count > 0 ? lower : null,
                 ArchPlanePoint3D = UpperWirePlane?.Center,
                 ArchPlanePoint3DLower = LowerWirePlane?.Center
             };

@@ -287,6 +287,66 @@ namespace DalreMex
             mainWindow.Dispatcher.Invoke(new Action(() => MoveTo((int)mainWindow.SectionsSlider.Ticks.Max())));
         }
 
+        /// <summary>
+        /// The measurement segments of the teeth (the bracket measurement arrows of their axis boxes) saved for the stage export.
+        /// </summary>
+        public class MeasureGroup
+        {
+            public bool ToExport { get; set; }
+            public List<ModelVisual3D> Segments { get; } = new List<ModelVisual3D>();
+
+            /// <summary>
+            /// Writes the saved segments beside the stage's STL (name_Measures.stl) when the group is marked for export.
+            /// </summary>
+            public void ExportGroup(string path, StlExporter exporter)
+            {
+                if (!ToExport || Segments.Count == 0)
+                    return;
+                exporter.ExportModelVisual3DG(Path.Combine(Path.GetDirectoryName(path), Path.GetFileNameWithoutExtension(path) + "_Measures.stl"), Segments);
+                ToExport = false;
+            }
+        }
+
+        /// <summary>
+        /// The text labels shown in the main view port; they are cleared before a stage is exported.
+        /// </summary>
+        public class TextGroup
+        {
+            private readonly MainWindow _mainWindow;
+
+            public TextGroup(MainWindow mainWindow)
+            {
+                _mainWindow = mainWindow;
+            }
+
+            public void ClearAll()
+            {
+                _mainWindow.Dispatcher.Invoke(new Action(() =>
+                {
+                    foreach (var text in _mainWindow.ViewPort1.Children.OfType<BillboardTextVisual3D>().ToList())
+                        _mainWindow.ViewPort1.Children.Remove(text);
+                }));
+            }
+        }
+
+        public MeasureGroup MeasureVisual { get; } = new MeasureGroup();
+
+        public TextGroup TextAxis => new TextGroup(mainWindow);
+
+        /// <summary>
+        /// Saves the measurement segments of the current stage: all starts the list again, otherwise the new ones are added.
+        /// </summary>
+        public void SaveMeasureSegments(bool all = true)
+        {
+            var segments = mainWindow.Dispatcher.Invoke(new Func<List<ModelVisual3D>>(() => AllToothVisual3Ds
+                .Where(p => p.AxisVisualBox != null)
+                .SelectMany(p => p.AxisVisualBox.Children.OfType<BracketMeasurementArrow>())
+                .Cast<ModelVisual3D>().ToList()));
+            if (all)
+                MeasureVisual.Segments.Clear();
+            MeasureVisual.Segments.AddRange(segments.Except(MeasureVisual.Segments).ToList());
+        }
+
         public void Report(string text)
         {
             mainWindow.Dispatcher.Invoke(new Action(() =>
@@ -365,13 +425,105 @@ namespace DalreMex
             public IList<IEnumerable<ModelVisual3D>> POption { get; set; }
         }
 
+        /// <summary>
+        /// A tooth or bracket for the cast export: its mesh where the current stage puts it, and where the last stage does.
+        /// </summary>
+        public class CastVisual
+        {
+            private readonly GalronexVisual3D _visual;
+            private readonly int _lastSection;
+
+            public CastVisual(GalronexVisual3D visual, int lastSection)
+            {
+                _visual = visual;
+                _lastSection = lastSection;
+            }
+
+            public MeshGeometry3D TransformedMesh { get; private set; }
+
+            public MeshGeometry3D PostTreatmentGeometry => TransformMesh(_visual.SimulatedPreTreatmenTransform3D(_lastSection));
+
+            public CastVisual BracketVisual => (_visual as ToothGalronexVisual3D)?.MyBracket == null ? null : new CastVisual(((ToothGalronexVisual3D)_visual).MyBracket, _lastSection);
+
+            public CastVisual MyBracket => BracketVisual;
+
+            /// <summary>
+            /// Places the mesh where the current stage puts it; InvalidOperationException when the visual holds no mesh.
+            /// </summary>
+            public void EnsureTransformMesh()
+            {
+                TransformedMesh = TransformMesh(_visual.FinalTransform3D);
+            }
+
+            private MeshGeometry3D TransformMesh(Transform3D transform)
+            {
+                var mesh = _visual.Geometry;
+                if (mesh == null || mesh.Positions.Count == 0)
+                    throw new InvalidOperationException("The visual holds no mesh.");
+                return new MeshGeometry3D
+                {
+                    Positions = new Point3DCollection(mesh.Positions.Select(p => transform.Transform(p))),
+                    TriangleIndices = mesh.TriangleIndices.Clone()
+                };
+            }
+        }
+
+        public class ToothCast
+        {
+            public CastVisual ToothVisual { get; set; }
+            public MeshGeometry3D TransformedMesh => ToothVisual.TransformedMesh;
+        }
+
+        /// <summary>
+        /// The numbered teeth of an arch for the cast export, by tooth number index.
+        /// </summary>
+        public IEnumerable<(int, ToothCast)> IdFromArch(TheModel.Arches arch)
+        {
+            var lastSection = (int)mainWindow.SectionsSlider.Ticks.Max();
+            return Tooths.Where(p => p.ParentTheModel.Arch == arch && !p.Extracted)
+                .Select(p => (p.ToothIdIndex, new ToothCast { ToothVisual = new CastVisual(p, lastSection) })).ToList();
+        }
+
+        private readonly Dictionary<TheModel.Arches, Dictionary<string, MeshGeometry3D>> _casts = new Dictionary<TheModel.Arches, Dictionary<string, MeshGeometry3D>>();
+
+        private void SetCastMesh(TheModel.Arches arch, string key, MeshGeometry3D mesh, bool inner)
+        {
+            if (!_casts.ContainsKey(arch))
+                _casts[arch] = new Dictionary<string, MeshGeometry3D>();
+            if (inner)
+            {
+                // the inner side of the cast faces the other way: every triangle is wound backwards
+                var indices = mesh.TriangleIndices;
+                mesh = new MeshGeometry3D { Positions = mesh.Positions, TriangleIndices = new Int32Collection(indices.Select((v, i) => indices[i - i % 3 + 2 - i % 3])) };
+            }
+            _casts[arch][key] = mesh;
+        }
+
+        /// <summary>
+        /// Keeps a tooth of the arch's cast at its treated position (the last stage); the stage mesh is where the stage puts it.
+        /// </summary>
+        public void SetTransformedMesh(int id, TheModel.Arches arch, MeshGeometry3D stageMesh, MeshGeometry3D postTreatment, bool innerSide = false)
+        {
+            SetCastMesh(arch, "Tooth" + id, postTreatment ?? stageMesh, innerSide);
+        }
+
+        /// <summary>
+        /// Keeps the base of a tooth's bracket in the arch's cast.
+        /// </summary>
+        public void SetBracketBase3DModel(int id, TheModel.Arches arch, MeshGeometry3D mesh, bool castInner = false)
+        {
+            SetCastMesh(arch, "Bracket" + id, mesh, castInner);
+        }
+
         public ArchExport this[TheModel.Arches arch]
         {
             get
             {
                 return new ArchExport
                 {
-                    TreatedPosition = AllToothVisual3Ds.Where(p => p.ParentTheModel.Arch == arch && !p.Extracted).ToList(),
+                    TreatedPosition = _casts.ContainsKey(arch)
+                        ? _casts[arch].Values.Select(m => new ModelVisual3D { Content = new GeometryModel3D(m, Materials.White) }).ToList()
+                        : AllToothVisual3Ds.Where(p => p.ParentTheModel.Arch == arch && !p.Extracted).Cast<ModelVisual3D>().ToList(),
                     POption = AllVisuals.OfType<PrintGalronexVisual3D>().Where(p => p.ParentTheModel.Arch == arch)
                         .GroupBy(p => p.ParentTheModel.Version).OrderBy(g => g.Key)
                         .Select(g => (IEnumerable<ModelVisual3D>)g.ToList()).ToList()

@@ -17,5 +17,6 @@ namespace DalreMex.Modifications
         public bool InvertOnLeftQuadrant { get; set; }
         public bool InvertOnRightQuadrant { get; set; }
         public CustomJigData CustomJig { get; set; }
+        public List<Incongruence> ManualApplyIncongruences { get; set; }
     }
 }

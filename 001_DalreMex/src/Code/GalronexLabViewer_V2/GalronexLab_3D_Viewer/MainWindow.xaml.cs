@@ -679,6 +679,7 @@ namespace DalreMex {
 
                 ApprovePanel1.mainWin = this;
                 _canBeApprovecd = client.CanBeApproved(caseid, "SERVICE_KEY_PLACEHOLDER").ToList();
+                rx = _canBeApprovecd.FirstOrDefault() ?? new TemplateService.TemplateServiceRXList();
                 string companyNotes = client.GetCaseCompanyNotes(caseid, "SERVICE_KEY_PLACEHOLDER");
                 if (!string.IsNullOrEmpty(companyNotes)) {
                     LabNotesWn.Notes = companyNotes;
