@@ -397,7 +397,7 @@ namespace DalreMex {
                 return;
             }
             
-            var resultAligners = MainViewModel.AllVisuals.OfType<ToothGalronexVisual3D>().Select(p=>p.Tooth.Aligners.OrderByDescending(x=>x.Key).FirstOrDefault()).Select(p=>new {p.VideoHash,p.ToothId}).ToList();
+            var resultAligners = MainViewModel.AllVisuals.OfType<ToothGalronexVisual3D>().Select(p=>p.Aligners.OrderByDescending(x=>x.Key).FirstOrDefault()).Select(p=>new {p.MyTooth.ToothId}).ToList();
             foreach (var bs in MainViewModel.AllVisuals.OfType<BracketGalronexVisual3D>().OrderBy(p=>p.MyTooth.ToothIdIndex))
             {
                 try
@@ -406,7 +406,7 @@ namespace DalreMex {
                     {
                         continue;
                     }
-                    var bsMaterial = bs.BracketPoints.Material;
+                    var bsMaterial = new DiffuseMaterial(new SolidColorBrush(bs.Color));
                     foreach (var incongruenceRange in bs.BracketPointsFromApi.ManualApplyIncongruences)
                     {
                         if (!incongruenceRange.InitSection.HasValue || !incongruenceRange.EndSection.HasValue)

@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Media.Media3D;
@@ -20,6 +22,15 @@ namespace DalreMex.Modeling
         public async Task BackgroundCalcPenetrationDepth()
         {
             await CalculateMesialDistalOcclusion(MainViewModel.ModelStatus.Section, true);
+        }
+
+        /// <summary>
+        /// Places the model given for each tooth where that tooth stands now.
+        /// </summary>
+        public static void ApplyToVisualModels(IEnumerable<KeyValuePair<int, ToothGalronexVisual3D>> teeth, Func<ToothGalronexVisual3D, GeometryModel3D> modelOf)
+        {
+            foreach (var tooth in teeth)
+                modelOf(tooth.Value).Transform = tooth.Value.Transform;
         }
     }
 }
