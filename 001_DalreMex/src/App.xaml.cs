@@ -15,5 +15,11 @@ namespace DalreMex
             // MainWindow reads the command line (CaseID=..., exportvideo) itself.
             new MainWindow().Show();
         }
+
+        private void App_OnDispatcherUnhandledException(object sender, System.Windows.Threading.DispatcherUnhandledExceptionEventArgs e)
+        {
+            // Keeps the unsaved revisions in %TEMP%\AViewer\Crash\<caseid>.rev; MainWindow_OnLoaded offers them at the next start.
+            (MainWindow as MainWindow)?.MainViewModel?.SaveRevisionsToDisk();
+        }
     }
 }

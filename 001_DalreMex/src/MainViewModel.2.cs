@@ -503,8 +503,8 @@ namespace DalreMex
         public string CurrentSetup { get; set; }
         public ModelVisual3D UpperTagSTL { get; internal set; }
 
-        public Dictionary<int, string> UpperAligners { get; set; }
-        public Dictionary<int, string> LowerAligners { get; set; }
+        public Dictionary<int, string> UpperAligners { get; set; } = new Dictionary<int, string>();
+        public Dictionary<int, string> LowerAligners { get; set; } = new Dictionary<int, string>();
 
         public void ShowBaseControls()
         {

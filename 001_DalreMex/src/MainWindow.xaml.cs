@@ -530,7 +530,7 @@ namespace DalreMex
             // Notes
             NotesPanel = new StackPanel();
             LabNotesWn = new NotesWindow();
-            DoctorNotesWn = new NotesWindow();
+            DoctorNotesWn = new NotesWindow { CanSave = true };
             RevisionNotesWn = new NotesWindow();
 
             // Selected tooth views
@@ -721,7 +721,6 @@ namespace DalreMex
             // ViewPort1: lights, the cutting plane group holding the models, the mesh element the status handler shows
             cuttingGroup.CuttingPlanes.Add(new Plane3D(new Point3D(0, 0, 0), new Vector3D(-1, 0, 0)));
             cuttingGroup.IsEnabled = false;
-            cuttingGroup.Children.Add(new ModelVisual3D());
             ViewPort1.Children.Add(new DefaultLights());
             ViewPort1.Children.Add(cuttingGroup);
             ViewPort1.Children.Add(new SphereVisual3D { Visible = false });
@@ -813,6 +812,18 @@ namespace DalreMex
             SectionsSlider.Width = 600;
             SectionsSlider.IsSnapToTickEnabled = true;
             SectionsSlider.TickPlacement = TickPlacement.BottomRight;
+            // GalronexTickBar draws the aligner numbers of each arch (and fills UpperAligners/LowerAligners) only
+            // inside the template of the slider named "SectionsSlider"
+            SectionsSlider.Name = "SectionsSlider";
+            SectionsSlider.Template = (ControlTemplate)System.Windows.Markup.XamlReader.Parse(
+                "<ControlTemplate TargetType='Slider' xmlns='http://schemas.microsoft.com/winfx/2006/xaml/presentation' " +
+                "xmlns:x='http://schemas.microsoft.com/winfx/2006/xaml' xmlns:m='clr-namespace:DalreMex.Modeling;assembly=DalreMex'>" +
+                "<Grid><Grid.RowDefinitions><RowDefinition Height='20'/><RowDefinition Height='Auto'/><RowDefinition Height='20'/></Grid.RowDefinitions>" +
+                "<m:GalronexTickBar Arch='Upper' Placement='Top' Grid.Row='0'/>" +
+                "<Track x:Name='PART_Track' Grid.Row='1'><Track.DecreaseRepeatButton><RepeatButton Command='{x:Static Slider.DecreaseLarge}' Opacity='0'/></Track.DecreaseRepeatButton>" +
+                "<Track.IncreaseRepeatButton><RepeatButton Command='{x:Static Slider.IncreaseLarge}' Opacity='0'/></Track.IncreaseRepeatButton>" +
+                "<Track.Thumb><Thumb Width='11' Height='18'/></Track.Thumb></Track>" +
+                "<m:GalronexTickBar Arch='Lower' Placement='Bottom' Grid.Row='2'/></Grid></ControlTemplate>");
             SectionPanel.Orientation = Orientation.Horizontal;
             SectionPanel.HorizontalAlignment = HorizontalAlignment.Center;
             Put(SectionPanel, SectionsTb, SectionsSlider);

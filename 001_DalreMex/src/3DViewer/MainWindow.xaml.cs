@@ -478,6 +478,7 @@ namespace DalreMex
         private CloudHelper cloudHelper => MainViewModel.cloudHelper;
         public async Task LoadGumPoints()
         {
+            if (MediaVersion == null) return;
             var arch = (this.MediaVersion.Code.Equals("U") ? TheModel.Arches.Upper : TheModel.Arches.Lower);
             var currentDirectory = Path.GetTempPath();
             var caseDir = Path.Combine(currentDirectory, "AViewer");
@@ -684,6 +685,7 @@ namespace DalreMex
                 Dispatcher.Invoke(() =>
                 {
                     _logger.Log("Starting Report Mode", LoggingLevel.Info);
+                    Show3ButtonClick(ReportButton, new RoutedEventArgs());
                     ShowMeasures = true;
                     ShowControls(false);
                     tWindow.ShowActivateTopmost();
@@ -702,7 +704,8 @@ namespace DalreMex
                         CustomUpperVP.OperatingWithProcedures = false;
                         CustomUpperVP.Measuring = false;
                     };
-                    LoadData();
+                    if (_startPoints.Count == 0 && Teeth.Count == 0)
+                        LoadData();
                 });
             });
         }

@@ -1,6 +1,7 @@
 using System.IO;
 using System.Windows;
 using System.Windows.Media;
+using System.Windows.Media.Media3D;
 using HelixToolkit.Wpf;
 
 namespace DalreMex
@@ -12,6 +13,15 @@ namespace DalreMex
     {
         public static TheModel Load(string path, TheModel.Arches arch)
         {
+            var reader = new StLReader { DefaultMaterial = MaterialHelper.CreateMaterial(Colors.White) };
+            return Load(path, arch, reader.Read(path));
+        }
+
+        /// <summary>
+        /// The Base model of one arch whose meshes were read from the file at path.
+        /// </summary>
+        public static TheModel Load(string path, TheModel.Arches arch, Model3DGroup content)
+        {
             var model = new TheModel
             {
                 Arch = arch,
@@ -20,9 +30,8 @@ namespace DalreMex
                 Name = Path.GetFileNameWithoutExtension(path),
                 Downloaded = true
             };
-            var reader = new StLReader { DefaultMaterial = MaterialHelper.CreateMaterial(Colors.White) };
             var mainWindow = (MainWindow)Application.Current.MainWindow;
-            model.Models.LoadChilds(reader.Read(path), model, mainWindow.ViewPort1);
+            model.Models.LoadChilds(content, model, mainWindow.ViewPort1);
             return model;
         }
     }

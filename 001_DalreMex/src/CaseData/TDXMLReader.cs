@@ -101,7 +101,6 @@ namespace DalreMex
         private void AddMesh(Model3DGroup group, MeshGeometry3D mesh)
         {
             if (mesh.Positions == null || mesh.Positions.Count == 0 || mesh.TriangleIndices.Count == 0) return;
-            mesh.Freeze();
             var material = DefaultMaterial ?? MaterialHelper.CreateMaterial(Colors.White);
             group.Children.Add(new GeometryModel3D(mesh, material) { BackMaterial = material });
         }

@@ -67,7 +67,7 @@ namespace DalreMex
 
         public ModelList Models { get; set; }
         public AlbFile ALBFile { get; set; }
-        public List<GalronexVisual3D> ModelVisual { get; set; }
+        public List<GalronexVisual3D> ModelVisual => Models.Model3DVisual;
 
         public double Opacity { get; set; }
         public bool Visible { get; set; }

@@ -30,6 +30,7 @@ namespace DalreMex
         {
             e.Cancel = true;
             this.Hide();
+            OnClosed(e);
         }
     }
 }

@@ -630,7 +630,7 @@ namespace DalreMex
         /// </summary>
         public void LoadAllModels()
         {
-            foreach (var model in FileList.Models.Where(p => p.Downloaded && p.Models.Childrens.Count == 0).ToList())
+            foreach (var model in FileList.Models.Where(p => p.Downloaded && p.Path != null && p.Models.Childrens.Count == 0).ToList())
             {
                 var albModels = LoadModel(model, mainWindow.ViewPort1, mainWindow);
                 if (albModels == null)

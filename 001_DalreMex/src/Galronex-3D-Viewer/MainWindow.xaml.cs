@@ -203,7 +203,7 @@ namespace DalreMex
                     FrontView(ViewPort1);
                 }
 
-                if (VideoExporter != null)
+                if (VideoExporter != null && status.Equals(FindResource("Ready").ToString()))
                 {
                     GenerateVideo();
                 }

@@ -16,17 +16,7 @@ namespace DalreMex
     {
         public static TheModel Load(string path, TheModel.Arches arch)
         {
-            var model = new TheModel
-            {
-                Arch = arch,
-                ModelType = TheModel.ModelTypes.Base,
-                Path = path,
-                Name = Path.GetFileNameWithoutExtension(path),
-                Downloaded = true
-            };
-            var mainWindow = (MainWindow)Application.Current.MainWindow;
-            model.Models.LoadChilds(Read(path, MaterialHelper.CreateMaterial(Colors.White)), model, mainWindow.ViewPort1);
-            return model;
+            return StlHelper.Load(path, arch, Read(path, MaterialHelper.CreateMaterial(Colors.White)));
         }
 
         // One GeometryModel3D per object or group ("o"/"g") of the file; polygons are split into triangle fans.

@@ -110,6 +110,25 @@ namespace DalreMex
             }
         }
 
+        // Strips the teeth of every stripping tool placed (the mouse wheel sets its size), then shows the IPR.
+        private void StripBn_Click(object sender, RoutedEventArgs e)
+        {
+            foreach (var stripper in MainWindow.MainViewModel.Strippers)
+            {
+                MainWindow.MainViewModel.StripTeeth(stripper, stripper.Size, false);
+            }
+            MainWindow.MainViewModel.FinishStripping();
+        }
+
+        private void UndoStripBn_Click(object sender, RoutedEventArgs e)
+        {
+            if (MainWindow.ViewPort1.SelectedVisual3 is StripperIndicatorVsiVisual stripperIndicator)
+            {
+                stripperIndicator.Dispose();
+                MainWindow.MainViewModel.Update();
+            }
+        }
+
         private void DeleteAttachmentBn_Click(object sender, RoutedEventArgs e)
         {
             if (MainWindow.ViewPort1.SelectedVisual3 is AttachmentVsiVisual attachment)

@@ -56,6 +56,7 @@ namespace DalreMex
         private void Open5ViewsWindow()
         {
             Show5ButtonClick(FiveViewsButton, new RoutedEventArgs());
+            tWindow.ShowActivateTopmost();
         }
 
         private async void Show5ButtonClick(object sender, RoutedEventArgs e)

@@ -710,6 +710,7 @@ namespace DalreMex {
                 this.MainViewModel.LoadRevisions();
 
                 this.MainViewModel.ApplicationStatusChanged += MainViewModel_ApplicationStatusChanged;
+                this.MainViewModel.ApplicationStatusChanged += (s, ea) => MainWindow_OnLoaded(s, null);
                 this.MainViewModel.cloudHelper.CloudBlockBlobDownloaded += cloudHelper_CloudBlockBlobDownloaded;
 
                 LoadingProgressBar.Visibility = Visibility.Hidden;

@@ -450,6 +450,7 @@ namespace DalreMex
         {
             try
             {
+                RestoreAllVisuals();
                 foreach (var mitem in DetectChanges())
                 {
                     if (mitem.ModelType == TheModel.ModelTypes.Base && mitem.Downloaded)
@@ -616,6 +617,15 @@ namespace DalreMex
             }
 
             mainWindow.CloudRevision = json;
+            try
+            {
+                var response = await new Helpers.GalronexApiHttpClient().PostAsync("/api/BigData/DynamicBigData", new StringContent(json, Encoding.Unicode, "application/json"));
+                response.EnsureSuccessStatusCode();
+            }
+            catch (Exception e)
+            {
+                MessageBox.Show(e.Message);
+            }
         }
 
         public string GetCloudRevision()
