@@ -176,6 +176,7 @@ namespace DalreMex
             UnextractTeethBn = new Button();
             UnextractTeethBn.Click += UnextractTeethBn_OnClick;
             SelectArchWireFormBn = new Button();
+            SelectArchWireFormBn.Click += (s, e) => MainViewModel.LoadWirePoints(fromFiles: true);
             ImportBracketsfromRxBn = new Button();
             EditSectionsBn = new Button();
             EditSectionsBn.Click += SelectSectionsBn_OnClick;
@@ -627,7 +628,6 @@ namespace DalreMex
                 toolBar.Items.Add(item);
 
             // Test panel and the three admin panels (Ctrl+Alt+Shift+F10 shows the admin panels)
-            TestSP.Visibility = Visibility.Collapsed;
             tbPosition.Text = "0,0,-30";
             tbLookDirection.Text = "0,0,-190";
             tbLookup.Text = "0,1,0";

@@ -62,7 +62,7 @@ namespace DalreMex
         public MainViewModel MainViewModel;
         #endregion
 
-        public VideoExporter VideoExporter { get; }
+        public VideoExporter VideoExporter { get; private set; }
 
         private Visual3D ch1;
         private Visual3D ch2;

@@ -76,7 +76,8 @@ namespace DalreMex
          
         private async void VideGeneratorbn_Click(object sender, RoutedEventArgs e)
         {
-            
+            VideoExporter = VideoExporter ?? new VideoExporter(this, false);
+            GenerateVideo();
 
         }
 
@@ -184,17 +185,22 @@ namespace DalreMex
 
         private async void ShowBaseTest_Click(object sender, RoutedEventArgs e)
         {
+            await control.ShowBase();
         }
 
         private async void ConvertToIDbBn_OnClick(object sender, RoutedEventArgs e)
         {
+            Aligner = false;
+            MainViewModel.SplitSections(10);
+            ShowHideAlignerControls();
+            MainViewModel.Update();
         }
 
         private void RefreshTrimLine_OnClick(object sender, RoutedEventArgs e)
         {
             foreach (var visual in MainViewModel.AllVisuals.OfType<BaseGalronexVisual3D>())
             {
-                
+                visual.RefreshTrimLine();
             }
 
         }
@@ -203,7 +209,8 @@ namespace DalreMex
         {
             foreach (var visual in MainViewModel.AllVisuals.OfType<BaseGalronexVisual3D>())
             {
-
+                visual.TrimLinePoints.Clear();
+                visual.RefreshTrimLine();
             }
 
         }

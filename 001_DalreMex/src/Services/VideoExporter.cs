@@ -4,8 +4,9 @@ using System.Linq;
 namespace DalreMex
 {
     /// <summary>
-    /// Started by "exportvideo" on the command line: plays the stages of the case and writes one PNG frame of the
-    /// viewport per stage to %TEMP%\AViewer\&lt;caseid&gt;\Video\; the program closes afterwards.
+    /// Started by "exportvideo" on the command line or by the Export Video button: plays the stages of the case and
+    /// writes one PNG frame of the viewport per stage to %TEMP%\AViewer\&lt;caseid&gt;\Video\; after the command
+    /// line's export the program closes.
     /// </summary>
     public class VideoExporter
     {
@@ -13,10 +14,10 @@ namespace DalreMex
 
         public bool CloseWhenFinished { get; }
 
-        public VideoExporter(MainWindow mainWindow)
+        public VideoExporter(MainWindow mainWindow, bool closeWhenFinished = true)
         {
             _mainWindow = mainWindow;
-            CloseWhenFinished = true;
+            CloseWhenFinished = closeWhenFinished;
         }
 
         public void CreateFrames()

@@ -84,6 +84,34 @@ namespace DalreMex
             ExtractToothBn.Text = MainWindow.FindResource(tooth.Extracted ? "UndoExtractTooth" : "ExtractTooth").ToString();
         }
 
+        // The selected tooth's aligner at the current stage takes the previous stage's position.
+        private void SameAsPreviousBn_Click(object sender, RoutedEventArgs e)
+        {
+            var tooth = MainWindow.ViewPort1.SelectedTooth;
+            if (tooth == null || !tooth.Aligners.ContainsKey(MainWindow.MainViewModel.ModelStatus.Section)) return;
+            tooth.Aligners[MainWindow.MainViewModel.ModelStatus.Section].CloneLastAligner();
+            AlignerEdited();
+        }
+
+        // The selected tooth's aligner at the current stage takes the next stage's position.
+        private void SameAsNextBn_Click(object sender, RoutedEventArgs e)
+        {
+            var tooth = MainWindow.ViewPort1.SelectedTooth;
+            if (tooth == null || !tooth.Aligners.ContainsKey(MainWindow.MainViewModel.ModelStatus.Section)) return;
+            var aligner = tooth.Aligners[MainWindow.MainViewModel.ModelStatus.Section];
+            var next = tooth.Aligners[aligner].Next;
+            if (next == null) return;
+            aligner.Transformation = next.Value.Transformation.Clone();
+            AlignerEdited();
+        }
+
+        // The view updates as after the other tooth edits: the aligners are split again, and Update moves every visual.
+        private void AlignerEdited()
+        {
+            MainWindow.SplitBn_Click(null, null);
+            MainWindow.MainViewModel.Update();
+        }
+
         private void AlignBracketToWireBn_Click(object sender, RoutedEventArgs e)
         {
             MainWindow.ViewPort1.SelectedBracket?.AlignToWire(onlyBrackets: true);

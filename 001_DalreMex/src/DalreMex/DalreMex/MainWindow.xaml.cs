@@ -384,7 +384,7 @@ namespace DalreMex
                             }
                         }));
                     });
-                res.Wait();
+                await res;
 
 
 

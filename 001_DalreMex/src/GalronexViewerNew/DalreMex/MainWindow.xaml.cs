@@ -48,7 +48,8 @@ namespace DalreMex {
 
         private void RemoveSection_OnClick(object sender, RoutedEventArgs e)
         {
-            MainViewModel.SplitSections(MainViewModel.TotalSections - 1);
+            if (MainViewModel.TotalSections > 0)
+                MainViewModel.SplitSections(MainViewModel.TotalSections - 1);
         }
 
         private void TestBracketColorButton_OnClick(object sender, RoutedEventArgs e)
