@@ -52,7 +52,7 @@ namespace DalreMex
 {
     public partial class MainWindow : Window
     {
-        private async Task FinalApproveBTN_Click(object sender, RoutedEventArgs e)
+        internal async Task FinalApproveBTN_Click(object sender, RoutedEventArgs e)
         {
             var so = new SignOrder {UserTB = {Text = userid, IsEnabled = false}};
             if (!File.Exists(Path.GetTempPath()+"noarcadsurvey"))
@@ -73,6 +73,7 @@ namespace DalreMex
                             {
                                 if (cs.ApproveSetup(caseid, rx.RXID.Value, rx.RXName, username, password))
                                 {
+                                    ApproveSetup(sender, e);
                                     MessageBox.Show("The case have been approved for fabrication", "Approved");
                                     if (so.SurveyCb.IsChecked.Value)
                                         Process.Start("https://form.jotform.com/formowner/approval-notes?CaseId=102" + caseid);
@@ -108,7 +109,7 @@ namespace DalreMex
             
         }
 
-        private async void RequestRevisionBTN_Click(object sender, RoutedEventArgs e)
+        internal async void RequestRevisionBTN_Click(object sender, RoutedEventArgs e)
         {
             if (ApprovePanel1.RevisionCommentsTb.Text.Length > 1)
             {
@@ -129,6 +130,7 @@ namespace DalreMex
                         if (rx.RXID.HasValue &&
                             cs.ReviseSetup(caseid, rx.RXID.Value,ApprovePanel1.RevisionCommentsTb.Text,rx.RXName, username, password))
                         {
+                            Button_Click_4(sender, e);
                             MessageBox.Show("The case have been submitted for revision", "Revision");
                             Close();
                         }

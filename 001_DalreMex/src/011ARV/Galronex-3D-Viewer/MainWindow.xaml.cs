@@ -344,6 +344,7 @@ namespace DalreMex
         }
         private async void SaveNotes_Click(object sender, RoutedEventArgs e)
         {
+            DoctorNotesWn.SaveBN_Click(sender, e);
         }
 
         private void ExpandJigsBn_OnClick(object sender, RoutedEventArgs e)

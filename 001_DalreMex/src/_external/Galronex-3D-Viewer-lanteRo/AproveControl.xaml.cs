@@ -25,12 +25,12 @@ namespace DalreMex
 
         private void ApproveBn_Click(object sender, RoutedEventArgs e)
         {
-            mainWin.ApproveSetup(sender, e);
+            mainWin.FinalApproveBTN_Click(sender, e);
         }
 
         private void ReviseBn_Click(object sender, RoutedEventArgs e)
         {
-            mainWin.Button_Click_4(sender, e);
+            mainWin.RequestRevisionBTN_Click(sender, e);
         }
 
         #endregion

@@ -131,7 +131,7 @@ namespace DalreMex
 
 
         public int CaseID {get;set;}
-        private void SaveBN_Click(object sender, RoutedEventArgs e)
+        internal void SaveBN_Click(object sender, RoutedEventArgs e)
         {
             SaveBN.IsEnabled = false;
             TemplateService.TemplateServiceClient proxy = new TemplateService.TemplateServiceClient();
