@@ -651,7 +651,7 @@ namespace DalreMex
 
             return modellist;
         }
-        public async Task UploadFileToCloud(string path, string cloudFolder = "viewer")
+        public async Task<bool> UploadFileToCloud(string path, string cloudFolder = "viewer")
         {
             try
             {
@@ -685,10 +685,12 @@ namespace DalreMex
                 }
 
                 File.Delete(zipPath);
+                return true;
             }
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message);
+                return false;
             }
         }
 

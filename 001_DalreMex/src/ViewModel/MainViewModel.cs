@@ -532,26 +532,19 @@ namespace DalreMex
                         .Count(item => item.StripStage == -1 || item.OriginalGeometry == null || item.TagVisual == null) > 0)
                 {
                     if (
-                        System.Windows.MessageBox.Show("There are teeth that have not been cut.", "ErrorsTolorate",
-                            MessageBoxButton.OKCancel) == MessageBoxResult.Cancel)
+                        mainWindow.Dispatcher.Invoke(() => System.Windows.MessageBox.Show("There are teeth that have not been cut.", "ErrorsTolorate",
+                            MessageBoxButton.OKCancel)) == MessageBoxResult.Cancel)
                     {
                         mainWindow.SaveSucceed = false;
                         return false;
                     }
-
-                    return true;
                 }
 
                 if (!Pause())
                     return true;
-                mainWindow.SaveSucceed = true;
                 mainWindow.IsBusy = true;
-                var task = Task.Factory.StartNew(() =>
-                {
-                    SaveAlbFileBk();
-
-                });
-                task.Wait();
+                // SaveAlbFileBk reads the controls and the visuals: it runs on the UI thread while this task waits for it.
+                mainWindow.SaveSucceed = mainWindow.Dispatcher.Invoke(SaveAlbFileBk).Result;
                 Resume();
                 mainWindow.IsBusy = false;
                 return true;
@@ -559,7 +552,7 @@ namespace DalreMex
 
         }
 
-        public async void SaveAlbFileBk()
+        public async Task<bool> SaveAlbFileBk()
         {
             var modelName = "";
             if ((bool)mainWindow.control.MaxillaCb.IsChecked)
@@ -571,9 +564,9 @@ namespace DalreMex
                 modelName = TheModel.Arches.Mandible.ToString();
             }
 
-            var path = mainWindow.control.TeethContainer.Children.OfType<TeethListItem>().First().OriginalVisualModel3D.Model.Path;
+            var path = AllToothVisual3Ds.First().ParentTheModel.Path;
             if (Path.IsPathRooted(path) == false)
-                return;
+                return false;
 
             path = Path.GetDirectoryName(path) + GalronexStrings.Slash;
 
@@ -589,7 +582,7 @@ namespace DalreMex
 
             if (Directory.Exists(path))
             {
-                var tm = mainWindow.control.TeethContainer.Children.OfType<TeethListItem>().First().OriginalVisualModel3D.Model;
+                var tm = AllToothVisual3Ds.First().ParentTheModel;
                 if (tm.UnitType == global::Modeling.Model.UnitTypes.Inch)
                 {
                     path += modelName + GalronexStrings.In;
@@ -664,7 +657,7 @@ namespace DalreMex
 
 
             if (!File.Exists(path + GalronexStrings.Extension))
-                return;
+                return false;
 
 
             detectFixedAttachmentBA(path + GalronexStrings.Extension);
@@ -672,7 +665,7 @@ namespace DalreMex
             var ocaAgent = new OrthoCad_For_Align(new TeethPointsDict(), mainWindow.caseid, ModelType.Aligner);
             ocaAgent.GetModuleViewer(true, ocaAgent.GetModuleFromAlb(path + GalronexStrings.Extension));
 
-            await OcaAgentUpload(path, ocaAgent, toForceAligner);
+            return await OcaAgentUpload(path, ocaAgent, toForceAligner);
         }
 
         /// <summary>
@@ -731,13 +724,14 @@ namespace DalreMex
 
         /// <summary>
         /// Sends the saved ALB case to the cloud; a forced (old-format) aligner file is read again by the OrthoCad agent first.
+        /// True when the upload succeeded.
         /// </summary>
-        public async Task OcaAgentUpload(string path, OrthoCad_For_Align agent, bool force)
+        public async Task<bool> OcaAgentUpload(string path, OrthoCad_For_Align agent, bool force)
         {
             var albPath = path + GalronexStrings.Extension;
             if (force)
                 agent.GetModuleViewer(true, agent.GetModuleFromAlb(albPath));
-            await cloudHelper.UploadFileToCloud(albPath);
+            return await cloudHelper.UploadFileToCloud(albPath);
         }
 
         /// <summary>

@@ -43,17 +43,18 @@ namespace DalreMex
             Hide();
         }
 
+        // Cancel: no order is placed, so the schedule the caller reads afterwards is emptied.
         private void NoBn_Click(object sender, RoutedEventArgs e)
         {
             _result = false;
+            _scheduleDetails.Clear();
             Hide();
         }
 
         private void Window_Closing(object sender, CancelEventArgs e)
         {
             e.Cancel = true;
-            _result = false;
-            Hide();
+            NoBn_Click(sender, null);
         }
     }
 }

@@ -94,7 +94,14 @@ namespace DalreMex {
         }
 
         public async void SaveAlb_OnClick(object sender, RoutedEventArgs e) {
-
+            try
+            {
+                await MainViewModel.SaveAlbFile();
+            }
+            catch (Exception e2)
+            {
+                MessageBox.Show(e2.Message);
+            }
         }
 
         private void UnextractTeethBn_OnClick(object sender, RoutedEventArgs e)

@@ -55,9 +55,10 @@ namespace DalreMex
             Post("BracketOrders", orders);
         }
 
-        /// <summary>Lists the gum order placed by ExportGumOrder in the order dialog.</summary>
+        /// <summary>Places the gum order ExportGumOrder made, once the user chose to order it, and lists it in the order dialog.</summary>
         public void CreateScheduleGum()
         {
+            Post("GumOrders", ExportGumOrder.PlacedOrder);
             var schedule = BracketsWindow.Instance._scheduleDetails;
             schedule.Clear();
             foreach (var arch in ExportGumOrder.PlacedOrder.Arches)

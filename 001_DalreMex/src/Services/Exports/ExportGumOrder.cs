@@ -8,7 +8,7 @@ namespace DalreMex
     {
         public static GumOrder PlacedOrder { get; private set; }
 
-        /// <summary>Places the gum order when the case has gum models; false when it has none.</summary>
+        /// <summary>Makes the gum order when the case has gum models; false when it has none. CreateScheduleGum posts it once the user chose to order.</summary>
         public static bool PlaceGumOrderIfPossible()
         {
             var mainWindow = (MainWindow)Application.Current.MainWindow;
@@ -18,7 +18,6 @@ namespace DalreMex
             if (!arches.Any()) return false;
 
             PlacedOrder = new GumOrder { CaseId = mainWindow.caseid, Arches = arches };
-            ExportBracketModel.Post("GumOrders", PlacedOrder);
             return true;
         }
     }
