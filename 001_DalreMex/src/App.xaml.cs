@@ -19,7 +19,9 @@ namespace DalreMex
         private void App_OnDispatcherUnhandledException(object sender, System.Windows.Threading.DispatcherUnhandledExceptionEventArgs e)
         {
             // Keeps the unsaved revisions in %TEMP%\AViewer\Crash\<caseid>.rev; MainWindow_OnLoaded offers them at the next start.
-            (MainWindow as MainWindow)?.MainViewModel?.SaveRevisionsToDisk();
+            // Only once the case's revisions were loaded: before that the file would hold an empty set.
+            if (MainWindow is MainWindow mainWindow && mainWindow.CloudRevisions)
+                mainWindow.MainViewModel?.SaveRevisionsToDisk();
         }
     }
 }

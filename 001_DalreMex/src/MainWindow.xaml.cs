@@ -589,7 +589,6 @@ namespace DalreMex
         public void InitializeComponent()
         {
             CreateLayoutElements();
-            MainAppWindow.Loaded += MainWindow_OnLoaded;
             Width = 1280;
             Height = 800;
             WindowState = WindowState.Maximized;
@@ -599,6 +598,9 @@ namespace DalreMex
             // Window: top menu, main screen or gallery, status bar
             Rows(winGrid, GridLength.Auto, Star, GridLength.Auto);
             Put(winGrid, toolBar, At(GalronexMainGrid, 1), At(Galronex5ViewsGrid, 1), At(StatusDock, 2));
+            // The default branding's option labels are white (ForegroundColor); the other brandings set these backgrounds themselves
+            winGrid.Background = new SolidColorBrush(Color.FromRgb(45, 45, 48));
+            controlsPanel.Background = winGrid.Background;
 
             // Top menu
             LogoImage.Height = 40;
@@ -694,6 +696,8 @@ namespace DalreMex
             Put(MoreInfoPanel, At(TBMaxillaTotal, 1, 1), At(TBMandibleTotal, 1, 2), At(TBDiscrepancyTotal, 1, 3), At(TBCaseRatioTotal, 1, 4),
                 At(TBIdealRatioTotal, 1, 5), At(TBMaxillaAnterior, 2, 1), At(TBMandibleAnterior, 2, 2), At(TBDiscrepancyAnterior, 2, 3),
                 At(TBCaseRatioAnterior, 2, 4), At(TBIdealRatioAnterior, 2, 5));
+            TBIdealRatioTotal.Text = "91.3";
+            TBIdealRatioAnterior.Text = "77.2";
             Put(BoltonPanel, new TextBlock { Text = "Bolton Analysis" }, MoreInfoPanel);
 
             // mainGrid: view ports (column 0) and controls (column 1, the split ShowControls sets)

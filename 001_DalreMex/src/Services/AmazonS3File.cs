@@ -33,7 +33,7 @@ namespace DalreMex
                 var keys = new List<string> { key };
                 if (withChildren)
                 {
-                    keys.AddRange(await ListKeys(client, key.TrimEnd('/') + "/"));
+                    keys.AddRange(await ListKeys(client, key));
                 }
 
                 foreach (var item in keys)
@@ -66,10 +66,11 @@ namespace DalreMex
             }
         }
 
-        private static async Task<List<string>> ListKeys(AmazonS3Client client, string prefix)
+        // The keys stored under parentKey ("12/…", not "120/…").
+        private static async Task<List<string>> ListKeys(AmazonS3Client client, string parentKey)
         {
             var keys = new List<string>();
-            var request = new ListObjectsV2Request { BucketName = BucketName, Prefix = prefix };
+            var request = new ListObjectsV2Request { BucketName = BucketName, Prefix = parentKey.TrimEnd('/') + "/" };
             ListObjectsV2Response response;
             do
             {

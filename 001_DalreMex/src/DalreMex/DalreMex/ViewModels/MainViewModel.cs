@@ -549,7 +549,7 @@ namespace DalreMex
             {
                 return visible;
             }
-            return null;
+            return new List<TheModel>();
         }
         public IEnumerable<TheModel> FilterVisibleModels()
         {
