@@ -127,7 +127,7 @@ namespace DalreMex
                         foreach (ZipEntry e in zip)
                         {
                             var dirname = Path.GetDirectoryName(localpath);
-                            if (!File.Exists(Path.Combine(dirname, e.FileName)))
+                            if (!File.Exists(Path.Combine(dirname, Path.GetFileName(e.FileName))))
                             {
                                 var unZippedPath = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
                                 Directory.CreateDirectory(unZippedPath);
@@ -363,11 +363,6 @@ namespace DalreMex
                         using (StreamReader sr = new StreamReader(cachedFileMd5))
                         {
                             md5 = sr.ReadToEnd().Replace("\r\n", "");
-                            if (MediaVersion.MSV.MD5 != null &&
-                                !sr.ReadToEnd().Replace("\r\n", "").Equals(MediaVersion.MSV.MD5))
-                            {
-                                this.MainViewModel.AddGalronexVisual(StlHelper.Load(cachedFilePath, arch));
-                            }
                         }
                         if (md5 == MediaVersion.MSV.MD5)
                         {
@@ -449,8 +444,8 @@ namespace DalreMex
                         }
                         else
                         {
-                            this.Model = StlHelper.Load(Path.Combine(LogPath, fileName), arch);
-                            this.MainViewModel.AddGalronexVisual(GalronexObjHelper.Load(Path.Combine(caseDir, MediaVersion.Code + MediaVersion.Code + ".obj"), arch));
+                            this.Model = GalronexObjHelper.Load(Path.Combine(LogPath, fileName), arch);
+                            this.MainViewModel.AddGalronexVisual(this.Model);
                         }
                     }
                 }
@@ -502,8 +497,8 @@ namespace DalreMex
                 }
                 else
                 {
-                    this.Model = StlHelper.Load(Path.Combine(LogPath, fileName), arch);
-                    this.MainViewModel.AddGalronexVisual(GalronexObjHelper.Load(Path.Combine(caseDir, MediaVersion.Code + MediaVersion.Code + ".obj"), arch));
+                    this.Model = GalronexObjHelper.Load(Path.Combine(LogPath, fileName), arch);
+                    this.MainViewModel.AddGalronexVisual(this.Model);
                 }
             }
         }
