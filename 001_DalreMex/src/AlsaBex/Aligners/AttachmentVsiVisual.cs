@@ -450,6 +450,7 @@ namespace DalreMex.Aligners
             rotationAxisRotationT.Normalize();
             var rotationNormalPositive = new RotateTransform3D(new AxisAngleRotation3D(rotationAxisRotationT, angle + 0), SimulatedPreTreatmenTransform3D(100).Transform(BracketPoints.BasePointCenter));
 
+            if (PreTreatmentTransform3D == null) PreTreatmentTransform3D = Transform3D.Identity;
             var tempPreTreatmentTransform3D = PreTreatmentTransform3D.Clone();
 
             PreTreatmentTransform3D= Transform3DHelper.CombineTransform(PreTreatmentTransform3D, rotationAroundPositionNegativ);
@@ -856,7 +857,7 @@ namespace DalreMex.Aligners
             {
                 ExtraAngulation = 0;
             }
-            var tempAngulation = new RotateTransform3D(new AxisAngleRotation3D(MyTooth.AxisToothVisual.In, 90), Transform.Transform(Content.Bounds.GetCenter()));
+            var tempAngulation = new RotateTransform3D(new AxisAngleRotation3D(MyTooth.AxisToothVisual.In, IsShifted ? 90 : -90), Transform.Transform(Content.Bounds.GetCenter()));
          
             PreTreatmentTransform3D = Transform3DHelper.CombineTransform(PreTreatmentTransform3D, tempAngulation);
            
