@@ -50,7 +50,7 @@ namespace DalreMex.Helpers {
             var segment = 0;
             foreach (var i in meshpoints)
             {
-                geometry.AddSegment(segment, ++segment);
+                geometry.AddSegment(segment, ++segment % meshpoints.Count);
             }
 
             var meshbuilder = new MeshBuilder(false, false);
@@ -62,7 +62,7 @@ namespace DalreMex.Helpers {
                     mesh.Triangulate(geometry);
                 });
 
-                task.Wait(new System.TimeSpan(0, 0, 5));
+                if (!task.Wait(new System.TimeSpan(0, 0, 5))) throw new TimeoutException();
                 foreach (var triangle in mesh.Triangles)
                 {
                     var d1 = meshpoints[triangle.P0];
