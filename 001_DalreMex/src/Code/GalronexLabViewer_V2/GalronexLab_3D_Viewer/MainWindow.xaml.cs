@@ -139,15 +139,17 @@ namespace DalreMex {
                         _logger.Log(arg, TorviLio.LoggingLevel.Info);
                         // Checks if the argument contains the caseid
                         _logger.Log("Checking for CaseId", TorviLio.LoggingLevel.Info);
-                        string t = arg.Remove(0, arg.IndexOf("CaseID=") + 7);
-                        if (t.Contains("&"))
-                            t = t.Remove(t.IndexOf("&"));
-                        caseid = int.Parse(t) / 654;
-                        _logger.Log($"CaseId: {caseid}", TorviLio.LoggingLevel.Info);
+                        if (arg.Contains("CaseID=")) {
+                            string t = arg.Remove(0, arg.IndexOf("CaseID=") + 7);
+                            if (t.Contains("&"))
+                                t = t.Remove(t.IndexOf("&"));
+                            caseid = int.Parse(t) / 654;
+                            _logger.Log($"CaseId: {caseid}", TorviLio.LoggingLevel.Info);
+                        }
                         // Checks if the argument contains the userid
                         _logger.Log("Checking for UserId", TorviLio.LoggingLevel.Info);
                         if (arg.ToLower().Contains("userid=")) {
-                            string u = arg.Remove(0, arg.IndexOf("UserID=") + 7);
+                            string u = arg.Remove(0, arg.IndexOf("UserID=", StringComparison.OrdinalIgnoreCase) + 7);
                             u = Uri.UnescapeDataString(u);
                             if (u.Contains("&"))
                                 u = u.Remove(u.IndexOf("&"));
@@ -159,7 +161,7 @@ namespace DalreMex {
 
                         _logger.Log("Checking for approvallevel", TorviLio.LoggingLevel.Info);
                         if (arg.ToLower().Contains("approvallevel=")) {
-                            string a = arg.Remove(0, arg.IndexOf("ApprovalLevel=") + 14);
+                            string a = arg.Remove(0, arg.IndexOf("ApprovalLevel=", StringComparison.OrdinalIgnoreCase) + 14);
                             a = Uri.UnescapeDataString(a);
                             if (a.Contains("&"))
                                 a = a.Remove(a.IndexOf("&"));
@@ -168,7 +170,7 @@ namespace DalreMex {
 
                         _logger.Log("Checking for patient name", TorviLio.LoggingLevel.Info);
                         if (arg.ToLower().Contains("patientname=")) {
-                            string n = arg.Remove(0, arg.IndexOf("PatientName=") + 12);
+                            string n = arg.Remove(0, arg.IndexOf("PatientName=", StringComparison.OrdinalIgnoreCase) + 12);
                             n = Uri.UnescapeDataString(n);
                             if (n.Contains("&"))
                                 n = n.Remove(n.IndexOf("&"));
@@ -177,7 +179,7 @@ namespace DalreMex {
                         }
                         _logger.Log("Checking for spcialty role", TorviLio.LoggingLevel.Info);
                         if (arg.ToLower().Contains("usertype=")) {
-                            string n = arg.Remove(0, arg.IndexOf("UserType=") + 9);
+                            string n = arg.Remove(0, arg.IndexOf("UserType=", StringComparison.OrdinalIgnoreCase) + 9);
                             n = Uri.UnescapeDataString(n);
                             if (n.Contains("&"))
                                 n = n.Remove(n.IndexOf("&"));
