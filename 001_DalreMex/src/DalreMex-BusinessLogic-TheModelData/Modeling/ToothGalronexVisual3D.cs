@@ -219,7 +219,7 @@ namespace DalreMex.Modeling
             Transform = FinalTransform3D;
             if (MyBracket != null)
             {
-                MyBracket.SimulatePostMode = true;
+                MyBracket.SimulatePostMode = false;
                 MyBracket.Transform = MyBracket.FinalTransform3D;
             }
         }
@@ -428,7 +428,7 @@ namespace DalreMex.Modeling
                         {
                             MainViewModel.MoveTo(100);
                         }
-                        MyBracket.TransformBracket(e);
+                        MyBracket?.TransformBracket(e);
                         if (section == 0)
                         {
                             MainViewModel.MoveTo(section);
