@@ -172,8 +172,12 @@ namespace DalreMex.Aligners
                     var group = Content as Model3DGroup;
                     foreach (var item in group.Children)
                     {
-                        item.ToGeometryModel3D().Material = cmat;
-                        item.ToGeometryModel3D().BackMaterial = cmat;
+                        var itemgm = item.ToGeometryModel3D();
+                        if (itemgm != null)
+                        {
+                            itemgm.Material = cmat;
+                            itemgm.BackMaterial = cmat;
+                        }
                     }
                 }
             }
@@ -259,6 +263,11 @@ namespace DalreMex.Aligners
             if (this is IListable)
             {
                 GalronexViewPort.MainViewModel.VsiList.Remove(this);
+            }
+            if (this is IPaintable)
+            {
+                GalronexViewPort.VisualHover -= ((IPaintable)this).GalronexViewPort_VisualHover;
+                GalronexViewPort.MainViewModel.OpacityChanged -= ((IPaintable)this).MainViewModel_OpacityChanged;
             }
             if (OnScreen)
             {
