@@ -27,7 +27,7 @@ namespace DalreMex.Modifications
                 WingPoint2 = item[10].BracketHit == null ? bracket[item[10].GeometryPosition] : item[10].BracketHit.GetPoint3D(mesh);
 
                 AxisVector = AxisPoint - BasePoint1;
-                AxisVector.Normalize();
+                AxisVector /= AxisVector.Length;
 
                 BaseAxisVector = BasePoint1 - BasePoint2;
                 BaseAxisVector /= BaseAxisVector.Length;
@@ -65,10 +65,10 @@ namespace DalreMex.Modifications
                     WingPoint2 = bracket.ToMeshGeometry3D().Positions[int.Parse(r.ReadLine())];
                     
                     AxisVector = AxisPoint - BasePoint1;
-                    AxisVector.Normalize();
+                    AxisVector /= AxisVector.Length;
 
                     BaseAxisVector = BasePoint1 - BasePoint2;
-                    BaseAxisVector.Normalize();
+                    BaseAxisVector /= BaseAxisVector.Length;
 
                     BasePointCenter = Point3D.Subtract(BasePoint1, (BasePoint1 - BasePoint3) / 2);
                     
