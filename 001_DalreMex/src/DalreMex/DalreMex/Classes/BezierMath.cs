@@ -83,6 +83,8 @@ namespace DalreMex
 
             double t = 50;
             capturedPoints = puntos;
+            numPoint = capturedPoints.Count;
+            _path.Clear();
 
             interpolated = GetPlotPoint(t).Distinct().ToList();
 
@@ -130,7 +132,7 @@ namespace DalreMex
             double t2 = t * t;
             double t3 = t2 * t;
             Point c = new Point(3 * (p1.X - p0.X), 3 * (p1.Y - p0.Y));
-            Point b = new Point(3 * (p2.X - p0.X), 3 * (p2.Y - p0.Y));
+            Point b = new Point(3 * (p2.X - 2 * p1.X + p0.X), 3 * (p2.Y - 2 * p1.Y + p0.Y));
             Point a = new Point(p3.X - p0.X - c.X - b.X, p3.Y - p0.Y - c.Y - b.Y);
             Point p = new Point(a.X * t3 + b.X * t2 + c.X * t + p0.X, a.Y * t3 + b.Y * t2 + c.Y * t + p0.Y);
             return p;
