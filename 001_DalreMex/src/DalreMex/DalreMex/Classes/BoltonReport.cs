@@ -74,14 +74,14 @@ namespace DalreMex
         public double GetTotalDiscrepancy()
         {
             if (GetOverallRatio() < 91.3)
-                return (GetMaxillaryFullArch() - ((GetMandibullarFullArch() * 91.3) / 100));
+                return (GetMaxillaryFullArch() - ((GetMandibullarFullArch() * 100) / 91.3));
             return GetMandibullarFullArch() - ((GetMaxillaryFullArch() * 91.3) / 100);
         }
 
         public double GetAnteriorDiscrepancy()
         {
             if (GetAnteriorToothRatio() < 77.2)
-                return (GetAnteriorMaxillary() - ((GetAnteriorMandibular() * 77.2) / 100));
+                return (GetAnteriorMaxillary() - ((GetAnteriorMandibular() * 100) / 77.2));
             return (GetAnteriorMandibular() - ((GetAnteriorMaxillary() * 77.2) / 100));
         }
 
