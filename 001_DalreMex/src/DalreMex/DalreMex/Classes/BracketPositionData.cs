@@ -58,7 +58,7 @@ namespace DalreMex
                 GeometryPoints.Add(geometry.OriginalTransform3D.Transform(sourcegeometry.Positions[geometryLength - 1]));
                 GeometryPoints.Add(geometry.OriginalTransform3D.Transform(sourcegeometry.Positions[geometryLength / 2 - 1]));
             }
-            SaveBracketToLocal(sourcegeometry);
+            if (sourcegeometry != null) SaveBracketToLocal(sourcegeometry);
         }
 
         public String FilePath
