@@ -432,7 +432,7 @@ namespace DalreMex
             wire.Transform = new TranslateTransform3D(
                 center.GetCenter().X * -1 + wire.Plane.Center.X,
                 center.GetCenter().Y * -1 + wire.Plane.Center.Y,
-                center.GetCenter().Z + wire.Plane.Center.Z);
+                center.GetCenter().Z * -1 + wire.Plane.Center.Z);
             wire.Transform = wire.FinalTransform3D;
             center = Visual3DHelper.FindBounds(wire, new MatrixTransform3D());
             var rx270 = new RotateTransform3D(new AxisAngleRotation3D(new Vector3D(1,0, 0), -90), center.GetCenter());
