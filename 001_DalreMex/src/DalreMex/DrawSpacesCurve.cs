@@ -40,6 +40,7 @@ namespace DalreMex
         {
             this._window = mainWindow;
             this.ViewPort = this._window.ViewPort1;
+            _bounds = Visual3DHelper.FindBounds(this.ViewPort.Viewport.Children);
             _teeth = this._window.MainViewModel.AllVisuals.OfType<Modeling.ToothGalronexVisual3D>().Where(p => p.OnScreen);
 
             var teethMinY = _teeth.Min(p => p.Geometry.Bounds.Y);
@@ -314,6 +315,7 @@ namespace DalreMex
                 {
                     path.Add(new Point3D(p.X, _coordinateY, p.Y));
                 }
+                path.Add(new Point3D(_capturedPoints[7].X, _coordinateY, _capturedPoints[7].Y));
                 t.Path = path;
                 this.CurveLength(t.Path.ToList());
             }
