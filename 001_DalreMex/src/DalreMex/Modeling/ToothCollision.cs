@@ -13,6 +13,7 @@ namespace DalreMex.Modeling
     public class ToothCollision
     {
         private readonly ToothGalronexVisual3D MyTooth;
+        private readonly List<Visual3D> debugMarkers = new List<Visual3D>();
 
         public ToothCollision(ToothGalronexVisual3D toothGalronexVisual3D)
         {
@@ -174,7 +175,14 @@ namespace DalreMex.Modeling
                 }
             }
 
-            MyTooth.GalronexViewPort.Children.Add(mb.ToModelVisual3D(Materials.Blue));
+            foreach (var marker in debugMarkers)
+            {
+                MyTooth.GalronexViewPort.Children.Remove(marker);
+            }
+            debugMarkers.Clear();
+            var contactMarker = mb.ToModelVisual3D(Materials.Blue);
+            MyTooth.GalronexViewPort.Children.Add(contactMarker);
+            debugMarkers.Add(contactMarker);
 
             mb = new MeshBuilder();
 
@@ -186,7 +194,9 @@ namespace DalreMex.Modeling
                 axisO.Transform(geometry.Geometry.ToMeshGeometry3D().Positions.OrderByDescending(p => p.Z).First()));
 
             mb.AddEllipsoid(middlePointAxis, 0.1, 0.1, 0.1, 20, 10);
-            MyTooth.GalronexViewPort.Children.Add(mb.ToModelVisual3D(Materials.Blue));
+            var axisMarker = mb.ToModelVisual3D(Materials.Blue);
+            MyTooth.GalronexViewPort.Children.Add(axisMarker);
+            debugMarkers.Add(axisMarker);
 
 
 
