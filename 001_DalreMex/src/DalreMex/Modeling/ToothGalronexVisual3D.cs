@@ -278,8 +278,8 @@ namespace DalreMex.Modeling
             MyBracket.RevisedTransformationList.RemoveAt(MyBracket.RevisedTransformationList.Count - 1);
             MyBracket.Transform = MyBracket.FinalTransform3D;
 
-            RotateTransform3D negativeRotXform = new RotateTransform3D(new AxisAngleRotation3D(AxisToothVisual.In, firstAngle * -1), MyBracket.FinalTransform3D.Transform(MyBracket.BracketPoints.BasePointCenter));
-            RotateTransform3D negativeToothRotXform = new RotateTransform3D(new AxisAngleRotation3D(toothIn, firstAngle * -1), MyBracket.SimulatedPreTreatmenTransform3D(100).Transform(MyBracket.BracketPoints.BasePointCenter));
+            RotateTransform3D negativeRotXform = new RotateTransform3D(new AxisAngleRotation3D(AxisToothVisual.In, (firstAngle * -1) + MyBracket.ExtraAngulation), MyBracket.FinalTransform3D.Transform(MyBracket.BracketPoints.BasePointCenter));
+            RotateTransform3D negativeToothRotXform = new RotateTransform3D(new AxisAngleRotation3D(toothIn, (firstAngle * -1) + MyBracket.ExtraAngulation), MyBracket.SimulatedPreTreatmenTransform3D(100).Transform(MyBracket.BracketPoints.BasePointCenter));
             MyBracket.AddRevision(negativeRotXform);
             MyBracket.Transform = MyBracket.FinalTransform3D;
 
