@@ -185,8 +185,8 @@ namespace DalreMex
 
             foreach(ToothWidth t in measures)
             {
-                pointsSave.Add(string.Format("[S{0} {1},{2},{3}]", t.Name, t.StartPoint.X, t.StartPoint.Y, t.StartPoint.Z));
-                pointsSave.Add(string.Format("[E{0} {1},{2},{3}]", t.Name, t.EndPoint.X, t.EndPoint.Y, t.EndPoint.Z));
+                pointsSave.Add(string.Format(System.Globalization.CultureInfo.InvariantCulture, "[S{0} {1},{2},{3}]", t.Name, t.StartPoint.X, t.StartPoint.Y, t.StartPoint.Z));
+                pointsSave.Add(string.Format(System.Globalization.CultureInfo.InvariantCulture, "[E{0} {1},{2},{3}]", t.Name, t.EndPoint.X, t.EndPoint.Y, t.EndPoint.Z));
             }
 
             System.IO.File.WriteAllLines(DataPath + "OBOJ.txt", pointsSave);
