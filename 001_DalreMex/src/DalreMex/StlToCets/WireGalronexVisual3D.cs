@@ -98,7 +98,7 @@ namespace DalreMex.Modeling
 		public void LoadStl(string path)
 		{
 			var reader = new StLReader();
-			var model = reader.Read("C:\\ArchWire.STL");
+			var model = reader.Read(path);
 
 			Content = model.Children[0];
 		}
@@ -113,7 +113,7 @@ namespace DalreMex.Modeling
 			for (int i = 0; i < leftPoints.Count; i++)
 			{
 				var left = new WireManipulatorVisual3D(leftPoints[i], ManipulatorType.Left, this);
-				var right = new WireManipulatorVisual3D(rightPoints[i], ManipulatorType.Left, this);
+				var right = new WireManipulatorVisual3D(rightPoints[i], ManipulatorType.Right, this);
 				left.PartnerManipulator = right;
 				left.Transform = new MatrixTransform3D(data.PlaneTransform);
 				right.PartnerManipulator = left;
@@ -377,7 +377,7 @@ namespace DalreMex.Modeling
 			for (int i = 0; i < leftPoints.Count; i++)
 			{
 				var left = new WireManipulatorVisual3D(leftPoints[i], ManipulatorType.Left, this);
-				var right = new WireManipulatorVisual3D(rightPoints[i], ManipulatorType.Left, this);
+				var right = new WireManipulatorVisual3D(rightPoints[i], ManipulatorType.Right, this);
 				left.PartnerManipulator = right;
 				left.Transform = new MatrixTransform3D(cloudWireRevision.PlaneTransform3D);
 				right.PartnerManipulator = left;
