@@ -96,10 +96,21 @@ namespace DalreMex
                     }
                     else
                     {
-                        if (cs.SendToTalvatiaGP(caseid, username, password))
+                        try
                         {
-                            MessageBox.Show("The case have been sent to GP for Final Approval", "Approved");
-                            Close();
+                            if (cs.SendToTalvatiaGP(caseid, username, password))
+                            {
+                                MessageBox.Show("The case have been sent to GP for Final Approval", "Approved");
+                                Close();
+                            }
+                            else
+                            {
+                                MessageBox.Show("This Order cannot be sent to GP for Final Approval");
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            MessageBox.Show(ex.Message);
                         }
                     }
                 }
@@ -161,9 +172,9 @@ namespace DalreMex
             };
             string json = JsonConvert.SerializeObject(dyobj);
             var content = new StringContent(json, Encoding.Unicode, "application/json");
-            var response = await api.PostAsync("/api/BigData/DynamicBigData", content);
             try
             {
+                var response = await api.PostAsync("/api/BigData/DynamicBigData", content);
                 response.EnsureSuccessStatusCode();
                 System.Windows.Forms.MessageBox.Show("Finished Saving");
             }
@@ -205,7 +216,7 @@ namespace DalreMex
             var toothDict = MainViewModel.AllVisuals.OfType<ToothGalronexVisual3D>().Where(p => p.AxisToothVisual != null);
             foreach (var item in toothDict)
             {
-                var ps = (Dictionary<string, Setup>)item.PreviousSetups;
+                var ps = item.PreviousSetups != null ? new Dictionary<string, Setup>((Dictionary<string, Setup>)item.PreviousSetups) : null;
                 if (ps == null)
                 {
                     ps = new Dictionary<string, Setup>();
@@ -297,8 +308,9 @@ namespace DalreMex
 
         private async void SaveAlbBTN_Click(object sender, RoutedEventArgs e)
         {
-            if (ApprovePanel1.RevisionCommentsTb.Text.Length > 0)
-                caseid = int.Parse(ApprovePanel1.RevisionCommentsTb.Text);
+            int parsedCaseId;
+            if (ApprovePanel1.RevisionCommentsTb.Text.Length > 0 && int.TryParse(ApprovePanel1.RevisionCommentsTb.Text, out parsedCaseId))
+                caseid = parsedCaseId;
             try
             {
                 await MainViewModel.SaveAlbFile();
@@ -339,7 +351,7 @@ namespace DalreMex
                     {
                         measureExporter = new StlExporter();
                         valueString = KeyToValueString(key, item.ToString());
-                        ViewPort2.Report(valueString);
+                        ViewPort2?.Report(valueString);
                         ViewPort1.Report(valueString);
                         pathAndName = folder + "/Pre_" + counter + ".stl";
                         ExportActuals(pathAndName, key);
@@ -384,13 +396,14 @@ namespace DalreMex
 
                     
 
-                        var aligner = AlignersList[item];
+                        var aligner = AlignersList.ContainsKey(item) ? AlignersList[item] : null;
+                        if (aligner != null)
                         foreach (var alignerKey in aligner.Keys)
                         {
 
                             MainViewModel.UpdateViewModelTo(alignerKey);
                             measureExporter = new StlExporter();
-                            ViewPort2.Report(valueString);
+                            ViewPort2?.Report(valueString);
                             ViewPort1.Report(valueString);
                             MeasureViewModel.Report(valueString);
                             MainViewModel.MeasureVisual.ToExport = true;
@@ -411,7 +424,7 @@ namespace DalreMex
 
                         pathAndName = folder + "/Pre_" + counter + ".stl";
                         ExportActuals(pathAndName, key);
-                        ViewPort2.Report(valueString);
+                        ViewPort2?.Report(valueString);
                         ViewPort1.Report(valueString);
                         MeasureViewModel.Report(valueString);
                         MainViewModel.MeasureVisual.ToExport = true;
@@ -430,7 +443,7 @@ namespace DalreMex
 
                 }
                 counter = key.FromTeethList.Count + 1;
-                if (key.FromTeethList[12] == 1)
+                if (key.FromTeethList.Count > 12 && key.FromTeethList[12] == 1)
                     counter++;
                 MainViewModel.UpdateViewModelToFinish();
                 LoadingProgressBar.Value = counter / total * 100;
