@@ -75,7 +75,7 @@ namespace DalreMex
             int i = 0;
             foreach (var point in PointsList)
             {
-                var sphereVisual3D = new SphereVisual3D { Center = point.Point3D, Material = _materials[i], Radius = 0.1 };
+                var sphereVisual3D = new SphereVisual3D { Center = point.Point3D, Material = _materials[i % _materials.Length], Radius = 0.1 };
                 AttachedProperties.SetName(sphereVisual3D, "point");
                 Viewport3D.Children.Add(sphereVisual3D);
                 i++;
