@@ -57,7 +57,8 @@ namespace DalreMex.Modeling
 
             if (GalronexViewPort.ShowToothSymmetry && IsSelected)
             {
-                var point = AllVisuals.OfType<BaseGalronexVisual3D>().First(p => p.ParentTheModel.Arch == TheModel.Arches.Upper).Center;
+                var ownArch = ParentTheModel.Arch == TheModel.Arches.Lower ? TheModel.Arches.Lower : TheModel.Arches.Upper;
+                var point = AllVisuals.OfType<BaseGalronexVisual3D>().First(p => p.ParentTheModel.Arch == ownArch).Center;
                 if (ParentTheModel.Arch == TheModel.Arches.Lower)
                 {
                     point = AllVisuals.OfType<BaseGalronexVisual3D>().First(p => p.ParentTheModel.Arch == TheModel.Arches.Lower).Center;
@@ -399,11 +400,14 @@ namespace DalreMex.Modeling
 
                 Manipulator.rotateZManipulator.MouseLeave += TranslateYManipulator_MouseLeave;
 
-                BuildScaleXManipulator();
+                if (AxisVisualBox != null && AxisToothVisual != null)
+                {
+                    BuildScaleXManipulator();
 
-                BuildScaleYManipulator();
+                    BuildScaleYManipulator();
 
-                BuildScaleZManipulator();
+                    BuildScaleZManipulator();
+                }
 
 
             }
