@@ -158,8 +158,8 @@ namespace DalreMex.Extensions
 
         public static Transform3D GetTransform3D(this Visual3D source, Visual3D destination)
         {
-            var sourceModelGeometry = source.GetGeometryModel3D().Geometry as MeshGeometry3D;
-            var compareToModelGeometry = destination.GetGeometryModel3D().Geometry as MeshGeometry3D;
+            var sourceModelGeometry = source.ToMeshGeometry3D();
+            var compareToModelGeometry = destination.ToMeshGeometry3D();
 
             if (compareToModelGeometry != null && sourceModelGeometry != null)
             {
