@@ -307,6 +307,7 @@ namespace DalreMex
                     }
                     else
                     {
+                        mainWindow.ReviseSetupControl.SelectedToothMovementsPanel.IsEnabled = true;
                         mainWindow.ReviseSetupControl.SelectedToothMovementsPanel.Visibility = Visibility.Visible;
                         mainWindow.AddSectionBn.Visibility = Visibility.Visible;
                         mainWindow.DeleteSectionBn.Visibility = Visibility.Visible;
@@ -548,7 +549,8 @@ namespace DalreMex
                 }
                 else
                 {
-                    PatientImageSize -= 20;
+                    if (PatientImageSize > 20)
+                        PatientImageSize -= 20;
                 }
                 Image aux = mainWindow.PatientImageHover.Children[0] as Image;
                 aux.Width = PatientImageSize;
