@@ -209,8 +209,9 @@ namespace DalreMex
                 }
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                _logger.LogException("MainWindow => MainWindow_OnLoaded", ex);
             }
         }
         #endregion
