@@ -33,6 +33,7 @@ namespace DalreMex.Modeling {
             if (File.Exists(filePath)) {
                 MarkerPoints = new List<MarkerPoint>();
                 MeshGeometry3D = meshGeometry3D;
+                LoadMarkerPoints2(filePath);
                 FindCenterPoints();
             }
             else {
