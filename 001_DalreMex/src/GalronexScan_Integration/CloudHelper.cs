@@ -785,6 +785,8 @@ namespace DalreMex
                     }
                     catch (Exception)
                     {
+                        fileStream.SetLength(0);
+                        fileStream.Position = 0;
                         
                     }
                 }
