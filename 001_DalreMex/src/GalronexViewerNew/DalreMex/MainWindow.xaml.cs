@@ -428,7 +428,7 @@ namespace DalreMex {
                         {
                             var bracket = incongruenceRange.GetDto();
                             var bracketMd = new ModelApi.Model.BracketMd(bracket, DataApi.GetAlignerTransformationId(toothAligner.ToothId, section));
-                            bracketMd.PrintIncongruenceAsync(bsMaterial.Brush as SolidColorBrush);
+                            await bracketMd.PrintIncongruenceAsync(bsMaterial.Brush as SolidColorBrush);
                         }
                     }
                 }
