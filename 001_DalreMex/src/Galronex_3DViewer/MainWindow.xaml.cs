@@ -189,7 +189,7 @@ namespace DalreMex
                 group = t.Content as Model3DGroup;
             }
 
-            if (ViewPort1.SelectedTooth.AxisToothVisual.KeepUp)
+            if (ViewPort1.SelectedTooth?.AxisToothVisual == null || ViewPort1.SelectedTooth.AxisToothVisual.KeepUp)
             {
                 Invalidate();
                 return;
@@ -208,7 +208,7 @@ namespace DalreMex
                     }
                     if (mesh.Material is MaterialGroup group1)
                     {
-                        if (group1.Children.Any(t => t is DiffuseMaterial && (t as DiffuseMaterial).Brush.ToString().Contains("DarkGoldenrod")))
+                        if (group1.Children.Any(t => t is DiffuseMaterial && (t as DiffuseMaterial).Brush is SolidColorBrush))
 
                         {
                             var t = "";
@@ -241,7 +241,7 @@ namespace DalreMex
                                 SolidColorBrush brush = (SolidColorBrush)new BrushConverter().ConvertFromString(t);
                                 alpha = (byte)(100 * MainViewModel.CurrentMovementPercent);
                                 brush.Color = Color.FromArgb(alpha, brush.Color.R, brush.Color.G, brush.Color.B);
-                                if (material.Brush.ToString() == "#C8A666" || material.Brush.ToString() == "#FFB88A" || material.Brush.ToString() == "#D9CC82") material.Brush = brush;
+                                if (material.Brush.ToString() == "#FFC8A666" || material.Brush.ToString() == "#FFFFB88A" || material.Brush.ToString() == "#FFD9CC82") material.Brush = brush;
                                 if (mesh.BackMaterial is EmissiveMaterial eMaterial) mesh.BackMaterial = null;
                             }
 
