@@ -271,6 +271,10 @@ namespace DalreMex.Modeling
                                             ((ToothGalronexVisual3D)firstOrDefault.Visual)._myBracket = this;
                                         }
                                     }
+                                    else if (section != 0)
+                                    {
+                                        MainViewModel.MoveTo(section);
+                                    }
                                     if (!FixedToWire && MyWire != null)
                                     {
                                         AlignToWire(attachToPointOnly: true);
@@ -312,7 +316,7 @@ namespace DalreMex.Modeling
 
         public override void GalronexViewPort_VisualSelected(object sender, VisualSelectedEventArgs e)
         {
-            if (IsSelected)
+            if (IsSelected && MyTooth != null)
             {
                 MyTooth.Show3Views();
             }
@@ -1063,7 +1067,7 @@ namespace DalreMex.Modeling
             var customJigGalronexVisual3D = new CustomJigGalronexVisual3D(0, theModelBuilder.TheModel, GalronexViewPort, reader.ToModel3D().VisualToModel3DGroup().Content) { Content = group.Children[1], MyBracket = this };
             var delta = new TranslateTransform3D(NotTransformedCenter - customJigGalronexVisual3D.NotTransformedCenter);
             customJigGalronexVisual3D.OriginalTransform3D = delta.Clone();
-            if (BracketPointsFromApi.CustomJig != null)
+            if (BracketPointsFromApi != null && BracketPointsFromApi.CustomJig != null)
             {
                 customJigGalronexVisual3D.OriginalTransform3D = BracketPointsFromApi.CustomJig.OriginalTransformMatrix;
             }
@@ -1146,7 +1150,10 @@ namespace DalreMex.Modeling
                         WingSeparation = BracketPointsFromApi.WingSeparation;
                         DistalWingMargin = BracketPointsFromApi.DistalWingMargin;
                         MesialWingMargin = BracketPointsFromApi.MesialWingMargin;
-                        Torque = BracketPointsFromApi.Torque;
+                        if (Torque == 0)
+                        {
+                            Torque = BracketPointsFromApi.Torque;
+                        }
                     }
 
                     Paint();
