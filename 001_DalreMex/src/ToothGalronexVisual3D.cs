@@ -378,6 +378,10 @@ namespace DalreMex.Modeling
         internal async Task GetPenetrationDistal(int section, bool mesial = true)
         {
             var mesialDistalTooth = mesial ? GetMesialTooth() : GetDistalTooth();
+            if (mesialDistalTooth == null)
+            {
+                return;
+            }
 
             if (PenetrationData.FirstOrDefault(p => p.Mesial == mesial && Extensions.Extensions.MatrixEquals(p.Transformation, SimulatedPreTreatmenTransform3D(section).Value, 0.01)
             && Extensions.Extensions.MatrixEquals(p.SideTransformation, mesialDistalTooth.SimulatedPreTreatmenTransform3D(section).Value, 0.01)) == null)
