@@ -449,12 +449,12 @@ namespace DalreMex
             {
                 KeyValuePair<string, FrameworkElement> el = controls.Where(p => p.Key.Contains(Name)).FirstOrDefault();
                 string elementName = el.Key != null ? el.Key.Substring(1) : null;
-                if (el.Key != null && !buttonPressed.ContainsKey(elementName))
+                if (el.Key != null && (!buttonPressed.ContainsKey(elementName) || !buttonPressed[elementName]))
                 {
                     
                     Image image=(Image)el.Value;
                     image.Source = getButtomImage(el.Key);
-                    buttonPressed.Add(elementName, true);
+                    buttonPressed[elementName] = true;
                 }
             }
         }
