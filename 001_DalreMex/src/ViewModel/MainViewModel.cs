@@ -109,7 +109,7 @@ namespace DalreMex
 
                                     });
 
-                                });
+                                }).Wait();
                             }
                             catch (Exception ex)
                             {
@@ -490,7 +490,10 @@ namespace DalreMex
                                         }
                                     });
 
-                                mainWindow.AlignerPanel.AlignerTeeth.SelectedIndex = -1;
+                                mainWindow.Dispatcher.Invoke((Action)delegate
+                                {
+                                    mainWindow.AlignerPanel.AlignerTeeth.SelectedIndex = -1;
+                                });
                                 if (showSuccessMessage)
                                     MessageBox.Show(GalronexStrings.SaveSuccess + Environment.NewLine + " " + LastSetupName,
                                     GalronexStrings.SuccessTitle);
@@ -543,10 +546,16 @@ namespace DalreMex
                 if (!Pause())
                     return true;
                 mainWindow.IsBusy = true;
-                // SaveAlbFileBk reads the controls and the visuals: it runs on the UI thread while this task waits for it.
-                mainWindow.SaveSucceed = mainWindow.Dispatcher.Invoke(SaveAlbFileBk).Result;
-                Resume();
-                mainWindow.IsBusy = false;
+                try
+                {
+                    // SaveAlbFileBk reads the controls and the visuals: it runs on the UI thread while this task waits for it.
+                    mainWindow.SaveSucceed = mainWindow.Dispatcher.Invoke(SaveAlbFileBk).Result;
+                }
+                finally
+                {
+                    Resume();
+                    mainWindow.IsBusy = false;
+                }
                 return true;
             });
 
