@@ -46,7 +46,7 @@ namespace TorviLio
 
         public void Log(string message, LoggingLevel level = LoggingLevel.INFO)
         {
-            if (level < _logLevel)
+            if (GetSeverity(level) < GetSeverity(_logLevel))
                 return;
             if (string.IsNullOrEmpty(_logPath))
                 _logPath = GetLogsPath();
@@ -70,6 +70,25 @@ namespace TorviLio
                 var exceptionMessage = $"Error Writing to log file. {e.Message}: Message: {message}";
                 System.Diagnostics.Debug.WriteLine("{0}: {1}", "GalronexLab", exceptionMessage);
                 Console.WriteLine("{0}: {1}", "GalronexLab", exceptionMessage);
+            }
+        }
+
+        private static int GetSeverity(LoggingLevel level)
+        {
+            switch (level)
+            {
+                case LoggingLevel.DEBUG:
+                    return 1;
+                case LoggingLevel.INFO:
+                    return 2;
+                case LoggingLevel.WARNING:
+                    return 3;
+                case LoggingLevel.ERROR:
+                    return 4;
+                case LoggingLevel.FATAL:
+                    return 5;
+                default:
+                    return 0;
             }
         }
 

@@ -36,12 +36,12 @@ namespace DalreMex.Tests
             var kept = "kept " + Guid.NewGuid();
 
             log.Log(skipped, LoggingLevel.Verbose);
-            log.Log(kept, LoggingLevel.Info);
+            log.Log(kept, LoggingLevel.ERROR);
             log.SetLogLevel(LoggingLevel.DEBUG);
 
             var text = File.ReadAllText(TodaysFile());
             Assert.DoesNotContain(skipped, text);
-            Assert.Contains("[INFO] " + kept, text);
+            Assert.Contains("[ERROR] " + kept, text);
         }
     }
 }
