@@ -53,9 +53,9 @@ namespace OpenSCADImporter
                 argParams += "\" \"";
                 argParams += scriptPath;
                 argParams += "\"";
-                Process.Start(openScadDir, argParams);
+                Process exporter = Process.Start(openScadDir, argParams);
 
-                while (Process.GetProcessesByName("openscad").Length != 0)  
+                while (exporter != null && !exporter.WaitForExit(100))  
                 { 
                     /* Wait until OpenSCAD has exported the STL file */
                 }
@@ -82,6 +82,7 @@ namespace OpenSCADImporter
                 param += @"=\""";
                 param += EscapeValue(entry.Value);
                 param += @"\""";
+                param += ";";
             }
             return param;
         }
