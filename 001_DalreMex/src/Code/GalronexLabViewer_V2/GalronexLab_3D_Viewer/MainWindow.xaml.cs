@@ -354,7 +354,7 @@ namespace DalreMex {
                     Title = "Talvatia Virtual Setup Interface";
                     LogoFileName = "TalvatiaGP.Log";
                     ForegroundColor((Color)ColorConverter.ConvertFromString("White"));
-                    ApprovePanel1.SetupMovementsExpander.Visibility = Visibility.Hidden; // (DOTS-16)
+                    ApprovePanel1.SetupMovementsExpander.Visibility = Visibility.Hidden;
                     ReviseSetupControl.AttachmentsGalleryExpander.Visibility=Visibility.Hidden;
                     ReviseSetupControl.WireBracketMesialDistalGrid.Visibility=Visibility.Hidden;
                     ReviseSetupControl.WireBracketTorqueGrid.Visibility=Visibility.Hidden;
@@ -370,8 +370,8 @@ namespace DalreMex {
                     Title = "Talvatia Virtual Setup Interface";
                     ForegroundColor((Color)ColorConverter.ConvertFromString("White"));
                     LogoFileName = "TalvatiaOrtho.Log";
-                    ApprovePanel1.ResetAllToothTransformationsBn.Visibility = Visibility.Hidden; // (DOTS-16)
-                    ApprovePanel1.MovePlaneWithTeethCb.Visibility = Visibility.Hidden; // (DOTS-27)
+                    ApprovePanel1.ResetAllToothTransformationsBn.Visibility = Visibility.Hidden;
+                    ApprovePanel1.MovePlaneWithTeethCb.Visibility = Visibility.Hidden;
                     ReviseSetupControl.AttachmentsGalleryExpander.Visibility = Visibility.Hidden;
                     ReviseSetupControl.AdvancedOptionsExpander.Visibility=Visibility.Hidden;
                     ReviseSetupControl.MovementsConstraintsSp.Visibility=Visibility.Hidden;
