@@ -456,7 +456,7 @@ namespace DalreMex
                 counter++;
                 LoadingProgressBar.Value = counter / total * 100;
                 MainViewModel.RemoveGingiva();
-                exporter2.ExportModelVisual3DG(folder + "/Attachments.stl", ParentTheModel3);
+                exporter2.ExportModelVisual3DG(folder + "/Attachments.stl", AttachmentVisuals);
 
                 counter++;
                 LoadingProgressBar.Value = counter / total * 100;
@@ -509,7 +509,7 @@ namespace DalreMex
         /// <summary>
         /// The attachments of the case, exported to Attachments.stl.
         /// </summary>
-        private IEnumerable<ModelVisual3D> ParentTheModel3 => MainViewModel.AllVisuals2.OfType<AttachmentVsiVisual>();
+        private IEnumerable<ModelVisual3D> AttachmentVisuals => MainViewModel.AllVisuals2.OfType<AttachmentVsiVisual>();
 
         /// <summary>
         /// The label of one exported stage: its number out of the stages exported.
