@@ -19,7 +19,7 @@ namespace DalreMex
         public const string Slash = "\\";
         public const string Space = " ";
         public const string SuccessTitle = "Saved";
-        public const string WirePonits = "WirePoints";
+        public const string WirePoints = "WirePoints";
     }
 
     public enum GalronexFolderTypes

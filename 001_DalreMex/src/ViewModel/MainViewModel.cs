@@ -395,7 +395,7 @@ namespace DalreMex
 
                 var wireData = new WireData
                 {
-                    Name = GalronexStrings.WirePonits,
+                    Name = GalronexStrings.WirePoints,
 
                     UpperWire = new ArchWireData
                     {
@@ -460,7 +460,7 @@ namespace DalreMex
                 var httpClient = new GalronexApiHttpClient();
 
                 await
-                    httpClient.PostAsJsonAsync($"/api/BigData/DynamicBigData?tablename={GalronexStrings.WirePonits}&uniqueid={mainWindow.caseid}", wireData)
+                    httpClient.PostAsJsonAsync($"/api/BigData/DynamicBigData?tablename={GalronexStrings.WirePoints}&uniqueid={mainWindow.caseid}", wireData)
                         .ContinueWith((postTask) =>
                         {
                             if (postTask.IsFaulted)
