@@ -389,7 +389,7 @@ namespace DalreMex.Modeling
 
                 var distalData =
                     await
-                    GalronexSerivceClient.PenetrationContactPositionDistal(ToothId, mesialDistalTooth.ToothId, section, mesial);
+                    GalronexServiceClient.PenetrationContactPositionDistal(ToothId, mesialDistalTooth.ToothId, section, mesial);
 
                 if (distalData == null)
                 {

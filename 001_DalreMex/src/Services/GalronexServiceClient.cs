@@ -10,7 +10,7 @@ namespace DalreMex.Modeling.SnapBits
     /// <summary>
     /// Contact computations the model service does for two neighbouring teeth at a stage.
     /// </summary>
-    public static class GalronexSerivceClient
+    public static class GalronexServiceClient
     {
         /// <summary>
         /// The contact points between tooth <paramref name="key"/> and its mesial (or distal) neighbour <paramref name="otherKey"/>
