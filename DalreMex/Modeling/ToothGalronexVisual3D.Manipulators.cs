@@ -59,10 +59,6 @@ namespace DalreMex.Modeling
             {
                 var ownArch = ParentTheModel.Arch == TheModel.Arches.Lower ? TheModel.Arches.Lower : TheModel.Arches.Upper;
                 var point = AllVisuals.OfType<BaseGalronexVisual3D>().First(p => p.ParentTheModel.Arch == ownArch).Center;
-                if (ParentTheModel.Arch == TheModel.Arches.Lower)
-                {
-                    point = AllVisuals.OfType<BaseGalronexVisual3D>().First(p => p.ParentTheModel.Arch == TheModel.Arches.Lower).Center;
-                }
 
                 var bm = new HelixToolkit.Wpf.MeshBuilder();
                 bm.AddBox(new Point3D(point.X, ToothHeight, point.Z), 100, 0.1, 100);
