@@ -27,7 +27,8 @@ namespace DalreMex
         {
             var client = new DalreMex.CompanyService.CompanyServiceClient();
 
-            if (File.Exists("Bribevel.log") || File.Exists("DO.log") || File.Exists("TALNONO.log") ||
+            var appDir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+            if (File.Exists(Path.Combine(appDir, "Bribevel.log")) || File.Exists(Path.Combine(appDir, "DO.log")) || File.Exists(Path.Combine(appDir, "TALNONO.log")) ||
                 client.ValudateCredentialsPassword(this.UserTB.Text, this.PasswordTB.Password, "<API_SECRET>"))
             {
                 this.DialogResult = true;
