@@ -35,9 +35,9 @@ namespace DalreMex
         private async Task<List<BracketPositionData>> GetListBrackets()
         {
             var client = new GalronexApiHttpClient();
-            HttpResponseMessage response = await client.GetAsync($"/api/BigData/DynamicBigData?tablename={BigDataApiEnum.BracketPositions}&uniqueid={mainWindow.caseid}");
             try
             {
+                HttpResponseMessage response = await client.GetAsync($"/api/BigData/DynamicBigData?tablename={BigDataApiEnum.BracketPositions}&uniqueid={mainWindow.caseid}");
                 response.EnsureSuccessStatusCode();
                 var json = await response.Content.ReadAsStringAsync();
                 
@@ -71,9 +71,9 @@ namespace DalreMex
             DownloadingStatus = "Loading Setup.";
             mainWindow.StatusTb.Text = DownloadingStatus;
 
-            HttpResponseMessage response = await client.GetAsync($"/api/BigData/DynamicBigData?tablename={BigDataApiEnum.ToothAxis}&uniqueid={mainWindow.caseid}");
             try
             {
+                HttpResponseMessage response = await client.GetAsync($"/api/BigData/DynamicBigData?tablename={BigDataApiEnum.ToothAxis}&uniqueid={mainWindow.caseid}");
                 response.EnsureSuccessStatusCode();
                 var json = await response.Content.ReadAsStringAsync();
                 
