@@ -267,9 +267,9 @@ namespace DalreMex
                             {
                                 stl = null;
                                 stl = FixCallibratedGeometry(Exporter.ExportToString(meshNew));
-                                File.WriteAllText(System.IO.Path.GetTempPath() + @"Galronex/" + $"{ViewPort1.SelectedTooth.AxisToothVisual.ToothNumber}_{ViewPort1.SelectedTooth.ToothQuadrant}_{ViewPort1.SelectedTooth.ParentTheModel.Arch}.stl", stl, Encoding.GetEncoding(1252));
+                                File.WriteAllText(System.IO.Path.GetTempPath() + @"Galronex/" + $"{ViewPort1.SelectedTooth.AxisToothVisual.ToothNumber}_{ViewPort1.SelectedTooth.ToothQuadrant}_{ViewPort1.SelectedTooth.ParentTheModel.Arch}_{hash}.stl", stl, Encoding.GetEncoding(1252));
 
-                                stlFiles.Add(System.IO.Path.GetTempPath() + @"Galronex/" + $"{ViewPort1.SelectedTooth.AxisToothVisual.ToothNumber}_{ViewPort1.SelectedTooth.ToothQuadrant}_{ViewPort1.SelectedTooth.ParentTheModel.Arch}.stl" + "~" + hash + transformString);
+                                stlFiles.Add(System.IO.Path.GetTempPath() + @"Galronex/" + $"{ViewPort1.SelectedTooth.AxisToothVisual.ToothNumber}_{ViewPort1.SelectedTooth.ToothQuadrant}_{ViewPort1.SelectedTooth.ParentTheModel.Arch}_{hash}.stl" + "~" + hash + transformString);
                             }
                             meshNew.Freeze();
                         }
