@@ -398,7 +398,8 @@ namespace DalreMex
                             MediaSenderStatusModel msm = client.GetMediaSenderStatusByMSId(MediaVersion.Id);
                             MediaVersion.MSV = msm;
                         }
-                        TheModel model3D = base.Dispatcher.Invoke(() => StlHelper.Load(this.cloudHelper.Download(MediaVersion.LocalFileName, this.token), arch));
+                        var stlFile = base.Dispatcher.Invoke(() => this.cloudHelper.Download(MediaVersion.MSV.LocalFileName, token));
+                        TheModel model3D = base.Dispatcher.Invoke(() => StlHelper.Load(stlFile, arch));
                         model3D.MDL_Filename = MediaVersion.MSV.LocalFileName;
                         base.Dispatcher.Invoke(delegate()
                         {
@@ -407,10 +408,7 @@ namespace DalreMex
                        
                         if (!File.Exists(cachedFileMd5))
                         {
-                            using (StreamWriter sw = new StreamWriter(cachedFilePath))
-                            {
-                                sw.Write(model3D.MDL_Filename);
-                            }
+                            File.Copy(stlFile, cachedFilePath, true);
 
                             using (StreamWriter sw = new StreamWriter(cachedFileMd5))
                             {
