@@ -216,7 +216,7 @@ namespace DalreMex.Modeling
 			if (IsSelected && e.Point.HasValue)
 			{
 				var oppPoint = e.Point.Value;
-				oppPoint.X = Math.Abs(e.Point.Value.X) - Math.Abs(Center.X);
+				oppPoint.X = Center.X - e.Point.Value.X;
 				oppPoint.X = oppPoint.X + Center.X;
 				var c1 = new WireManipulatorVisual3D(e.Point.Value, ManipulatorType.Left, this);
 				var c2 = new WireManipulatorVisual3D(oppPoint, ManipulatorType.Right, this);
