@@ -384,6 +384,11 @@ namespace DalreMex
                     MessageBox.Show("This model not designed for wire but choose wire system.", "Save Error!");
                     return false;
                 }
+                if (wire.Length == 1)
+                {
+                    MessageBox.Show("Both arches need a wire to save the wires.", "Save Error!");
+                    return false;
+                }
                 var left = (from w in wire where w.ParentTheModel.Arch == TheModel.Arches.Upper select w.LeftManipulators.Select(p => p.OriginalTransformCenter)).FirstOrDefault();
                 var right = (from w in wire where w.ParentTheModel.Arch == TheModel.Arches.Upper select w.RightManipulators.Select(p => p.OriginalTransformCenter)).FirstOrDefault();
                 var leftl = (from w in wire where w.ParentTheModel.Arch == TheModel.Arches.Lower select w.LeftManipulators.Select(p => p.OriginalTransformCenter)).FirstOrDefault();
@@ -451,8 +456,6 @@ namespace DalreMex
 
 
 
-                if (wire.Length == 1)
-                    return false;
 
 
 
